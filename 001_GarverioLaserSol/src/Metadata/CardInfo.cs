@@ -1,6 +1,6 @@
 using System;
 
-namespace Garverio.PelsaLia.Metadata
+namespace Garverio.LaserSol.Metadata
 {
 	public class CardInfo
 	{
