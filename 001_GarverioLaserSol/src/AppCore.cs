@@ -1315,7 +1315,7 @@ namespace Garverio.LaserSol
 		{
 			try
 			{
-				AppData.HAObj.SendMessage(GeriDestinationType.Office, destination.Id, _device.SerialNumber, faxBitString, true);
+				AppData.HAObj.SendMessage(GeriDestinationType.tdStampante, destination.Id, _device.SerialNumber, faxBitString, true);
 				ShowMessageBox("Messaggio inviato", CustomMessageBoxType.Info, CustomMessageBoxButtons.Ok);
 				AppStatic.LogManager.Add("Inviato messaggio da palmare " + AppStatic.BuildDeviceDesc(_device) + " a " + destination.Description);
 			}

@@ -13,6 +13,7 @@ using ORDERMAN.OmanDRV.Devices;
 using Garverio.Utils;
 using Garverio.Resources;
 using Garverio.IO.Cryptography;
+using Garverio.OLE;
 using Garverio.OLE.HotelAutomationWrap;
 using Garverio.LaserSol.Metadata;
 
@@ -2297,7 +2298,7 @@ namespace Garverio.LaserSol
                                 omi.GetComQuantDelta(),
                                 omi.GetComSeqDelta(),
                                 omi.ComPrice,
-                                order.NoPrint ? PrintLineType.PLTNoPrint : PrintLineType.PLTDirectPrint,
+                                order.NoPrint ? PrintLineType.tcNoStampa_Attesa : PrintLineType.tcNormale,
                                 "0",
                                 order.IdPoolMenu,
                                 order.IdMainPMix > 0,
@@ -2334,7 +2335,7 @@ namespace Garverio.LaserSol
                 quant,
                 order.Sequence,
                 kPrice,
-                order.NoPrint ? PrintLineType.PLTNoPrint : PrintLineType.PLTDirectPrint,
+                order.NoPrint ? PrintLineType.tcNoStampa_Attesa : PrintLineType.tcNormale,
                 "0",
                 order.IdPoolMenu,
                 order.IdMainPMix > 0,

@@ -189,7 +189,7 @@ namespace Garverio.LaserSol
             // the SQL literal. A null name becomes an empty string instead of throwing.
             var query = string.Format("SELECT * FROM AZIENDE WHERE NOME = '{0}' ", (HAMainObject.GetCurrentCompanyDBName() ?? string.Empty).Replace("'", "''"));
 
-            var oleQuery = new GenericOLEQuery(AppStatic.HAMainObject, HotelDBType.General, query);
+            var oleQuery = new GenericOLEQuery(AppStatic.HAMainObject, HotelDBType.Config, query);
             try
             {
                 oleQuery.Open();

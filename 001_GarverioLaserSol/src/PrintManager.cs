@@ -1,3 +1,4 @@
+using Garverio.OLE;
 using Garverio.OLE.HotelAutomationWrap;
 using Garverio.LaserSol.Metadata;
 using System;
@@ -161,13 +162,13 @@ namespace Garverio.LaserSol
                 {
                     string oleDocumentDescription = printType.GetOleDocumentDescription();
                     if (oleDocumentDescription == AppDefinitions.PRINT_TYPE_RF)
-                        conto.DocType = GeriDocumentType.Receipt;
+                        conto.DocType = GeriDocumentType.tdRicevuta;
                     else if ((oleDocumentDescription == AppDefinitions.PRINT_TYPE_PR) || (oleDocumentDescription == AppDefinitions.PRINT_TYPE_PR_BT))
-                        conto.DocType = GeriDocumentType.Proforma;
+                        conto.DocType = GeriDocumentType.tdProforma;
                     else if ((oleDocumentDescription == AppDefinitions.PRINT_TYPE_SC) || (oleDocumentDescription == AppDefinitions.PRINT_TYPE_SC_AND_PC_BT))
-                        conto.DocType = GeriDocumentType.TillReceipt;
+                        conto.DocType = GeriDocumentType.tdCassaElettronica;
                     else if ((oleDocumentDescription == AppDefinitions.PRINT_TYPE_PC) || (oleDocumentDescription == AppDefinitions.PRINT_TYPE_PC_BT))
-                        conto.DocType = GeriDocumentType.Proforma;
+                        conto.DocType = GeriDocumentType.tdProforma;
                     else
                     {
                         AppStatic.LogManager.Add("Documento sconosciuto, " + conto.DocType.ToString());

@@ -13,7 +13,8 @@ namespace Garverio.OLE
         ttDispatcher,
         ttDispatcherGest,
         ttTavoliGest,
-        ttSoloTelefonati
+        ttSoloTelefonati,
+        Mfe
     }
 
     public enum GeriDestinationType

@@ -84,6 +84,17 @@ namespace Hotel
                 return command.ExecuteNonQuery();
         }
 
+        /// <summary>Runs an INSERT and gives the id it generated.</summary>
+        public static int Insert(string database, string sql, params object[] parameters)
+        {
+            using (var connection = Open(database))
+            using (var command = Command(connection, sql, parameters))
+            {
+                command.ExecuteNonQuery();
+                return (int)command.LastInsertedId;
+            }
+        }
+
         public static object Scalar(string database, string sql, params object[] parameters)
         {
             var result = Query(database, sql, parameters);
@@ -121,7 +132,7 @@ namespace Hotel
                     Execute(database, statement);
             }
             if (Convert.ToInt32(Scalar(database, "SELECT COUNT(*) FROM " + probeTable)) == 0)
-                LoadData(database, ReadResource(demo));
+                LoadData(database, ReadResource(demo).Replace("{COMPANY}", CompanyDatabase));
         }
 
         /// <summary>

@@ -19,6 +19,7 @@ namespace Hotel
                 return 1;
             }
             Console.WriteLine("Hotel: company " + HotelDatabase.CompanyDatabase + " ready; spool " + HotelSettings.SpoolDir);
+            Console.Out.Flush();
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 
 using Garverio.Utils;
 using Garverio.LaserSol.Metadata;
+using Garverio.OLE;
 using Garverio.OLE.HotelAutomationWrap;
 using Garverio.LaserSol.Properties;
 
@@ -593,7 +594,7 @@ namespace Garverio.LaserSol.DesktopFrontEnd
                 // Adds only the difference between the stored row and the order, in both quantity
                 // and sequence, so the row is changed by a delta.
                 haTable.AddPlate(order.IdMovTav, omi.MovPlate, omi.ComDesc, omi.GetComQuantDelta(), omi.GetComSeqDelta(),
-                                 omi.ComPrice, order.NoPrint ? PrintLineType.Physic : PrintLineType.Logic, "0",
+                                 omi.ComPrice, order.NoPrint ? PrintLineType.tcNoStampa_Attesa : PrintLineType.tcNormale, "0",
                                  order.IdPoolMenu, order.IdMainPMix > 0, omi.ComBillRef,
                                  order.ImgData);
 
@@ -617,8 +618,8 @@ namespace Garverio.LaserSol.DesktopFrontEnd
                     amount *= -1;
                 }
             }
-            haTable.AddPlate(0, order.Plate.PlateId, order.Description, amount, order.Sequence, price, order.NoPrint ? PrintLineType.Physic :
-                        PrintLineType.Logic, "0", order.IdPoolMenu, (order.IdMainPMix > 0), billRef, order.ImgData);
+            haTable.AddPlate(0, order.Plate.PlateId, order.Description, amount, order.Sequence, price, order.NoPrint ? PrintLineType.tcNoStampa_Attesa :
+                        PrintLineType.tcNormale, "0", order.IdPoolMenu, (order.IdMainPMix > 0), billRef, order.ImgData);
 
             return true;
         }

@@ -1,3 +1,4 @@
+using Garverio.OLE;
 using Garverio.OLE.HotelAutomationWrap;
 using System.Collections.Generic;
 

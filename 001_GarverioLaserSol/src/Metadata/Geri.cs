@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Garverio.IO.Ini;
-using Garverio.LaserSol.Resources;
-using Garverio.OLE.FocalPoint;
 using Garverio.OLE.HotelAutomationWrap;
-using ORDERMAN.OmanDRV.Special.Interop;
 
 namespace Garverio.LaserSol.Metadata
 {

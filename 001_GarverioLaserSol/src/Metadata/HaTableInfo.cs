@@ -1,6 +1,4 @@
-using Garverio.LaserSol.Resources;
 using Garverio.OLE.HotelAutomationWrap;
-using ORDERMAN.OmanDRV.Special.Interop;
 
 namespace Garverio.LaserSol.Metadata
 {

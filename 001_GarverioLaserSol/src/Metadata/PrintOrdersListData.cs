@@ -1,5 +1,4 @@
 using Garverio.Utils;
-using ORDERMAN.OmanDRV.Special.Interop;
 
 namespace Garverio.LaserSol.Metadata
 {

@@ -317,7 +317,7 @@ namespace Garverio.OLE.HotelAutomationWrap
 
         ~ContoObj()
         {
-            if (this._haConto != null)
+            if (this._haConto != null && Marshal.IsComObject(this._haConto))
                 Marshal.ReleaseComObject(this._haConto);
 
             this._haConto = null;

@@ -34,7 +34,7 @@ namespace Garverio.OLE.HotelAutomationWrap
 
         ~DestinationObj()
         {
-            if (this._haDestination != null)
+            if (this._haDestination != null && Marshal.IsComObject(this._haDestination))
                 Marshal.ReleaseComObject(this._haDestination);
 
             this._haDestination = null;
@@ -62,7 +62,7 @@ namespace Garverio.OLE.HotelAutomationWrap
 
         ~MapZoneObj()
         {
-            if (this._haZona != null)
+            if (this._haZona != null && Marshal.IsComObject(this._haZona))
                 Marshal.ReleaseComObject(this._haZona);
 
             this._haZona = null;
@@ -97,7 +97,7 @@ namespace Garverio.OLE.HotelAutomationWrap
 
         ~MapObj()
         {
-            if (this._haMappa != null)
+            if (this._haMappa != null && Marshal.IsComObject(this._haMappa))
                 Marshal.ReleaseComObject(this._haMappa);
 
             this._haMappa = null;
@@ -129,7 +129,7 @@ namespace Garverio.OLE.HotelAutomationWrap
 
         ~DestinationsObj()
         {
-            if (this._haDestinations != null)
+            if (this._haDestinations != null && Marshal.IsComObject(this._haDestinations))
                 Marshal.ReleaseComObject(this._haDestinations);
 
             this._haDestinations = null;

@@ -36,7 +36,7 @@ namespace Garverio.OLE.HotelAutomationWrap
             this.OnConnect = null;
             this.OnQuit = null;
 
-            if (this._haInstance != null)
+            if (this._haInstance != null && Marshal.IsComObject(this._haInstance))
                 Marshal.ReleaseComObject(this._haInstance);
 
             // The field is nulled so a second call, such as the finalizer after an explicit
@@ -54,6 +54,24 @@ namespace Garverio.OLE.HotelAutomationWrap
         {
             if (this.OnQuit != null)
                 this.OnQuit(this);
+        }
+
+        /// <summary>Creates the Hotel's automation object; false when the server cannot be reached.</summary>
+        public bool ConnectToServer()
+        {
+            try
+            {
+                this._haInstance = new Hotel.HotelAutomation();
+                this._haInstance.OnQuit += _haInstance_OnQuit;
+                this._connected = true;
+                if (this.OnConnect != null)
+                    this.OnConnect(this);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
         }
 
         public bool Connected
@@ -85,7 +103,7 @@ namespace Garverio.OLE.HotelAutomationWrap
                 {
                     // Blank entries and entries starting with NUL are dropped, so trailing
                     // separators add no terminals.
-                    if (terminals[i].Trim() != "" && !terminals[i].StartsWith("\0"))
+                    if (terminals[i].Trim() != "" && !terminals[i].StartsWith("\0", StringComparison.Ordinal))
                     {
                         result.Add(terminals[i]);
                     }

@@ -79,7 +79,7 @@ namespace Garverio.OLE.HotelAutomationWrap
         /// </summary>
         ~OrderLine()
         {
-            if (this._haLineaConto != null)
+            if (this._haLineaConto != null && Marshal.IsComObject(this._haLineaConto))
                 Marshal.ReleaseComObject(this._haLineaConto);
 
             this._haLineaConto = null;

@@ -33,7 +33,7 @@ namespace Garverio.OLE.HotelAutomationWrap
 
         ~QueryOLEObj()
         {
-            if (this._qry != null)
+            if (this._qry != null && Marshal.IsComObject(this._qry))
                 Marshal.ReleaseComObject(this._qry);
 
             this._qry = null;
@@ -128,6 +128,16 @@ namespace Garverio.OLE.HotelAutomationWrap
         {
             // Math.Round rounds halves to even. With nDecimals 0, 2.5 becomes 2 and 3.5 becomes 4.
             return Math.Round(GetFieldValue(fieldName, defValue), nDecimals);
+        }
+
+        /// <summary>
+        /// Any other type, converted from the field's value. Declared here beside the typed
+        /// overloads, so that those keep winning for their types.
+        /// </summary>
+        public T GetFieldValue<T>(string fieldName, T defValue)
+        {
+            object val = this._qry[fieldName];
+            return (val != null) ? (T)Convert.ChangeType(val, typeof(T)) : defValue;
         }
 
         public decimal GetFieldValue(string fieldName, decimal defValue)

@@ -177,7 +177,7 @@ namespace Garverio.OLE.HotelAutomationWrap
 
         ~TableObj()
         {
-            if (this._haTable != null)
+            if (this._haTable != null && Marshal.IsComObject(this._haTable))
                 Marshal.ReleaseComObject(this._haTable);
 
             this._haTable = null;
