@@ -57,7 +57,9 @@ namespace Garverio.LaserSol.Tests
 
         private static string FirstColumn(string sql)
         {
-            string column = sql.Substring(7, sql.IndexOfAny(new[] { ',', ' ' }, 7) - 7);
+            int alias = sql.IndexOf(" AS ");
+            int start = alias > 0 ? alias + 4 : 7;
+            string column = sql.Substring(start, sql.IndexOfAny(new[] { ',', ' ' }, start) - start);
             return column.Contains(".") ? column.Substring(column.IndexOf('.') + 1) : column;
         }
 
