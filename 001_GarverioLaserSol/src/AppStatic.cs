@@ -14,7 +14,6 @@ using ORDERMAN.OmanDRV;
 using ORDERMAN.OmanDRV.Devices;
 using ORDERMAN.OmanDRV.Hermes;
 using ORDERMAN.OmanDRV.Hermes.Forms;
-using ORDERMAN.OmanDRV.Hermes.Forms.LaserSol;
 using DRVListItem = ORDERMAN.OmanDRV.Hermes.Forms.ListItem;
 using DRVListItemCollection = System.Collections.ObjectModel.Collection<ORDERMAN.OmanDRV.Hermes.Forms.ListItem>;
 using Microsoft.Win32;
@@ -259,7 +258,7 @@ namespace Garverio.LaserSol
                 plate.ShortDescription,
                 amount,
                 modifier,
-                idMovTav: 0,
+                idmovtav: 0,
                 sequence: plate.DefaultSeq > 0 ? plate.DefaultSeq : sequence,
                 idMovMenu: 0,
                 idPoolMenu: idPoolMenu,
@@ -405,7 +404,7 @@ namespace Garverio.LaserSol
                 string exeDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
                 if (Environment.OSVersion.Platform != PlatformID.WinCE)
                 {
-                    exeDir = exeDir.Substring(6);
+                    exeDir = exeDir.Substring(exeDir.StartsWith("file:\\") ? 6 : 5);
                 }
                 return exeDir;
             }
@@ -438,7 +437,7 @@ namespace Garverio.LaserSol
             }
             catch
             {
-                return device.Resources.Images[(int)AppImages.PlateSold];
+                return device.Resources.Images[(int)AppImages.Plate];
             }
         }
 
@@ -446,10 +445,10 @@ namespace Garverio.LaserSol
         {
             if (isEmpty)
             {
-                return ((int)AppImages.TableEmpty);
+                return ((int)AppImages.TableFree);
             }
 
-            return ((int)AppImages.TableUsed);
+            return ((int)AppImages.TableBusy);
         }
 
         public static string BuildDeviceName(IHermesDevice device)

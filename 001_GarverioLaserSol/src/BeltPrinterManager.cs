@@ -6,17 +6,17 @@ namespace Garverio.LaserSol
 {
     public class BeltPrinterManager
     {
-        Hermes.Bluetooth.IBeltPrinter _beltPrinter;
-        Hermes.Bluetooth.IBeltPrinterJob _beltPrinterJob;
-        Hermes.IHermesDevice _device;
+        ORDERMAN.OmanDRV.Hermes.Bluetooth.IBeltPrinter _beltPrinter;
+        ORDERMAN.OmanDRV.Hermes.Bluetooth.IBeltPrinterJob _beltPrinterJob;
+        ORDERMAN.OmanDRV.Hermes.IHermesDevice _device;
         AppCore _appCore;
 
-        public BeltPrinterManager(Hermes.IHermesDevice device)
+        public BeltPrinterManager(ORDERMAN.OmanDRV.Hermes.IHermesDevice device)
         {
             _device = device;
             // Tag is read once here, so an AppCore attached to the device later is not picked up.
             // A Tag that is not an AppCore leaves _appCore null.
-            _appCore = ((Devices.IDevice)_device).Tag as AppCore;
+            _appCore = ((ORDERMAN.OmanDRV.Devices.IDevice)_device).Tag as AppCore;
         }
 
         public bool BeltPrinterConnected => _beltPrinter != null;
@@ -27,11 +27,11 @@ namespace Garverio.LaserSol
         /// </summary>
         public void BluetoothServiceList()
         {
-            foreach (Hermes.Bluetooth.IBTService item in Sol.Bluetooth.BTServices)
+            foreach (ORDERMAN.OmanDRV.Hermes.Bluetooth.IBTService item in Sol.Bluetooth.BTServices)
             {
-                if (item is Hermes.Bluetooth.IBeltPrinter)
+                if (item is ORDERMAN.OmanDRV.Hermes.Bluetooth.IBeltPrinter)
                 {
-                    _beltPrinter = (Hermes.Bluetooth.IBeltPrinter)item;
+                    _beltPrinter = (ORDERMAN.OmanDRV.Hermes.Bluetooth.IBeltPrinter)item;
                     return;
                 }
             }
@@ -41,7 +41,7 @@ namespace Garverio.LaserSol
         /// Sends a new job at once and replaces any earlier job reference, so PrintOutCurrentJob
         /// and CloseCurrentJob afterwards act on this job.
         /// </summary>
-        public void Print(Table table, OrdersList orders, Waiter waiter, decimal billTotal, bool showBillRef, EventHandler<Hermes.Bluetooth.BeltprinterEventArgs> onPrintCompleted)
+        public void Print(Table table, OrdersList orders, Waiter waiter, decimal billTotal, bool showBillRef, EventHandler<ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltprinterEventArgs> onPrintCompleted)
         {
             if(!BeltPrinterConnected)
             {
@@ -57,7 +57,7 @@ namespace Garverio.LaserSol
                 _beltPrinterJob.Completed += onPrintCompleted;
             }
 
-            _beltPrinterJob.Commands.SelectFont(0, 0, Hermes.Bluetooth.BeltPrinterFontSize.SIZE_3, Hermes.Bluetooth.BeltPrinterFontSize.SIZE_5, Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x01);
+            _beltPrinterJob.Commands.SelectFont(0, 0, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_3, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_5, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x01);
 
             string tableDescription;
             if (showBillRef)
@@ -77,7 +77,7 @@ namespace Garverio.LaserSol
             _beltPrinterJob.Commands.PrintText(String.Format("TAV: {0}", tableDescription));
 
             _beltPrinterJob.Commands.PaperFeed(50);
-            _beltPrinterJob.Commands.SelectFont(0, 0, Hermes.Bluetooth.BeltPrinterFontSize.SIZE_2, Hermes.Bluetooth.BeltPrinterFontSize.SIZE_2, Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x00);
+            _beltPrinterJob.Commands.SelectFont(0, 0, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_2, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_2, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x00);
 
             foreach (Order order in orders)
             {
@@ -91,7 +91,7 @@ namespace Garverio.LaserSol
                     itemDescription = itemDescription.Substring(0, maxDescriptionLength);
                 }
 
-                decimal itemTotal = order.Price * order.Amount;
+                decimal itemTotal = order.Price * (decimal)order.Amount;
                 // For an amount of 2 at a price of 3.50 the total is 7.00, formatted in the
                 // current culture's currency.
                 string combinedData = String.Format("{0,-3} {1," + maxDescriptionLength.ToString() + "} {2,6:C}" + "\r", order.Amount, itemDescription, itemTotal);
@@ -99,17 +99,17 @@ namespace Garverio.LaserSol
             }
                         
             // The large font is selected again for the total line after the smaller item font.
-            _beltPrinterJob.Commands.SelectFont(0, 0, Hermes.Bluetooth.BeltPrinterFontSize.SIZE_3, Hermes.Bluetooth.BeltPrinterFontSize.SIZE_5, Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x01);
+            _beltPrinterJob.Commands.SelectFont(0, 0, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_3, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_5, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x01);
 
             _beltPrinterJob.Commands.PaperFeed(50);
             _beltPrinterJob.Commands.PrintText(String.Format("TOTALE: {0:C}", billTotal));
 
-            _beltPrinterJob.Commands.SelectFont(0, 0, Hermes.Bluetooth.BeltPrinterFontSize.SIZE_3, Hermes.Bluetooth.BeltPrinterFontSize.SIZE_3, Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x00);
+            _beltPrinterJob.Commands.SelectFont(0, 0, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_3, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_3, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x00);
             _beltPrinterJob.Commands.PrintText(String.Format("Cam.: {0} \r", waiter.Name));
 
             _beltPrinterJob.Commands.PaperFeed(50);
 
-            _beltPrinterJob.Commands.SelectFont(0, 0, Hermes.Bluetooth.BeltPrinterFontSize.SIZE_2, Hermes.Bluetooth.BeltPrinterFontSize.SIZE_2, Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x00);
+            _beltPrinterJob.Commands.SelectFont(0, 0, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_2, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_2, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x00);
             _beltPrinterJob.Commands.PrintText(String.Format("{0:dd/MM/yyyy HH:mm:ss}", DateTime.Now));
             _beltPrinterJob.Commands.PaperFeed(90);
 
@@ -135,7 +135,7 @@ namespace Garverio.LaserSol
         /// <summary>
         /// This cast fails at runtime if the device passed in does not also implement ISol.
         /// </summary>
-        private Hermes.ISol Sol => (Hermes.ISol)_device;
+        private ORDERMAN.OmanDRV.Hermes.ISol Sol => (ORDERMAN.OmanDRV.Hermes.ISol)_device;
 
         private void CreateBluetoothMacros()
         {
@@ -144,11 +144,11 @@ namespace Garverio.LaserSol
                 return;
             }
 
-            Hermes.Bluetooth.IBeltPrinterMacro macro = _beltPrinter.CreateBeltPrinterMacro();
+            ORDERMAN.OmanDRV.Hermes.Bluetooth.IBeltPrinterMacro macro = _beltPrinter.CreateBeltPrinterMacro();
 
-            macro.Commands.SelectFont(0, 0, Hermes.Bluetooth.BeltPrinterFontSize.SIZE_3, Hermes.Bluetooth.BeltPrinterFontSize.SIZE_5, Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x01);
+            macro.Commands.SelectFont(0, 0, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_3, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_5, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x01);
             macro.Commands.PrintText("MACRO 1");
-            macro.Commands.SelectFont(0, 0, Hermes.Bluetooth.BeltPrinterFontSize.SIZE_2, Hermes.Bluetooth.BeltPrinterFontSize.SIZE_2, Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x00);
+            macro.Commands.SelectFont(0, 0, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_2, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_2, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x00);
             // Writes the macro to the printer under number 1.
             macro.Write(001);
 

@@ -90,8 +90,8 @@ namespace Garverio.LaserSol
                 lstBillReferences.Group.Add(li);
             }
 
-            // The entry for a new reference is offered only in insert mode.
-            if (_mode == EditMode.Insert)
+            // The entry for a new reference is offered only in edit mode.
+            if (_mode == EditMode.Edit)
             {
                 ListItem li = new ListItem(lstBillReferences.Group.Definition);
                 li.Cells[0].Value = StringManager.Instance.GetStringID(AppDefinitions.DEF_NEW_BILL_REF);

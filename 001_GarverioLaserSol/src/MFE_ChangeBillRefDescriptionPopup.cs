@@ -66,7 +66,7 @@ namespace Garverio.LaserSol {
         /// </summary>        
         private void MFE_ChangeBillRefDescriptionPopup_Shown(object sender, EventArgs e) {
             // impostazioni visualizzazione
-            SetTheme(AppCore.Theme);
+            this.SetTheme(AppCore.Theme);
             keybInput.SetDefinition(AppCore.KeyboardDefinition);
 
             // impostazioni tastiera

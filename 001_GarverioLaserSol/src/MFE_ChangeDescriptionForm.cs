@@ -62,7 +62,7 @@ namespace Garverio.LaserSol {
         /// </summary>        
         private void MFE_ChangeDescriptionForm_Shown(object sender, EventArgs e) {
             // impostazioni visualizzazione
-            SetTheme(AppCore.Theme);
+            this.SetTheme(AppCore.Theme);
             keybInput.SetDefinition(AppCore.KeyboardDefinition);
             // impostazioni tastiera
             currentKeyboardLayout = AppStatic.GetKeyboardMode(Device, KeyboardMode.AlphaUpper);

@@ -57,7 +57,7 @@ namespace Garverio.LaserSol {
         /// </summary>        
         private void MFE_CoverChargeForm_Shown(object sender, EventArgs e) {
             // impostazioni visualizzazione
-            SetTheme(AppCore.Theme);
+            this.SetTheme(AppCore.Theme);
             keybInput.SetDefinition(AppCore.KeyboardDefinition);
 
             // impostazioni tastiera

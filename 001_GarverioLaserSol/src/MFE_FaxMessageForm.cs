@@ -141,7 +141,7 @@ namespace Garverio.LaserSol {
         /// </summary>        
         private void MFE_FaxMessageForm_Shown(object sender, EventArgs e) {
             // impostazioni visualizzazione
-            SetTheme(AppCore.Theme);
+            this.SetTheme(AppCore.Theme);
 
             // registrazione eventi widgets
             RegisterEventHandlers();

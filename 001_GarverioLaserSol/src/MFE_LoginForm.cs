@@ -137,7 +137,7 @@ namespace Garverio.LaserSol {
         /// </summary>        
         private void MFE_LoginForm_Shown(object sender, EventArgs e) {
             // impostazioni visualizzazione
-            SetTheme(AppCore.Theme);
+            this.SetTheme(AppCore.Theme);
             keybInput.SetDefinition(AppCore.KeyboardDefinition);
             btnKeyBoardLayout.Text = AppCore.KeyboardLayout.ToString();
             // Attached on every show; navigation away after a successful login leaves it detached.

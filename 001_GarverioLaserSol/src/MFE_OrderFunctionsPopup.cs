@@ -1,9 +1,6 @@
-using Garverio.LaserSol.Devices.FormReceipt.Common;
-using Garverio.LaserSol.Peripherals;
 using Garverio.Utils;
 using ORDERMAN.OmanDRV.Hermes;
 using ORDERMAN.OmanDRV.Hermes.Forms;
-using ORDERMAN.OmanDRV.Hermes.Printer;
 using System;
 using System.Collections.Generic;
 using System.Linq;

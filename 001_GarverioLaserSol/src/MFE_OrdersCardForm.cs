@@ -1,6 +1,4 @@
-using Garverio.LaserSol.Devices;
 using Garverio.LaserSol.Metadata;
-using Garverio.LaserSol.Peripherals;
 using Garverio.Utils;
 using ORDERMAN.OmanDRV.Hermes;
 using ORDERMAN.OmanDRV.Hermes.Forms;

@@ -3,7 +3,6 @@ using ORDERMAN.OmanDRV.Devices;
 using ORDERMAN.OmanDRV.Hermes;
 using ORDERMAN.OmanDRV.Hermes.Data;
 using ORDERMAN.OmanDRV.Hermes.Forms;
-using ORDERMAN.OmanDRV.Hermes.Meta;
 using System;
 using System.Collections.Generic;
 
@@ -337,7 +336,7 @@ namespace Garverio.LaserSol
 				Plate plate = AppData.CoverChargeList.GetPlateById(currentCoverCharge);
 				if (plate == null)
 				{
-					plate = new Plate(-1, -1, currentCoverCharge, 0, "Coperto", "Coperto", isSingle: false, 0, isMenu: false, PlateMixMode.Unset, 0, "", isVariation: false, 0.0, 0.0);
+					plate = new Plate(-1, -1, currentCoverCharge, 0, "Coperto", "Coperto", variation: false, 0, isMenu: false, PlateMixMode.Unset, 0, "", askPrice: false, 0.0, 0.0);
 				}
 				Order order = AppStatic.CreateOrderFromPlate(plate, selectedAmount, string.Empty, _insertSequence, AppCore.Table.CurrentBillRef);
 				AddOrderToOrdersList(order);
@@ -641,7 +640,7 @@ namespace Garverio.LaserSol
 			text += "---" + Environment.NewLine;
 			decimal num = orderPrice * Convert.ToDecimal(selectedOrderAmount);
 			text += $"Totale linea: {num:C}";
-			AppCore.ShowMessageBox(text, CustomMessageBoxType.Info, CustomMessageBoxButtons.Ok, null, dispose: false);
+			AppCore.ShowMessageBox(text, CustomMessageBoxType.Info, CustomMessageBoxButtons.Ok, null, wrapText: false);
 		}
 
 		/// <summary>
@@ -1203,7 +1202,7 @@ namespace Garverio.LaserSol
 		{
 			try
 			{
-				_showSentSequences = AppStatic.GetLoadSentSequences(base.Device, returnItemsPerRow: false);
+				_showSentSequences = AppStatic.GetLoadSentSequences(base.Device, defaultValue: false);
 				_insertSequence = AppData.CurrentHATableInfo.ProgrSequence;
 				_selectedOrderItem = null;
 				_currentSequence = AppData.CurrentHATableInfo.Sequence;
@@ -1262,7 +1261,7 @@ namespace Garverio.LaserSol
 			if (orders != null)
 			{
 				lstOrders.Group.Clear();
-				_showNoPrintColumn = AppStatic.GetShowNoPrintColumn(base.Device, returnItemsPerRow: false);
+				_showNoPrintColumn = AppStatic.GetShowNoPrintColumn(base.Device, defaultValue: false);
 				if (_showNoPrintColumn)
 				{
 					lstOrders.Group.Definition = base.Device.Resources.RecordDefinitions[AppDefinitions.RDF_ORDERS_NO_PRINT];

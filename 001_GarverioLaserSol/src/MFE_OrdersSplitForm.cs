@@ -137,7 +137,7 @@ namespace Garverio.LaserSol
             // The list is empty when every row has zero to pay. Nothing is printed in that case.
             if (_orders.Count == 0)
             {
-                this.AppCore.ShowMessageBox("Nessun ordine selezionato.", CustomMessageBoxType.Warning, ORDERMAN.OmanDRV.Hermes.Forms.CustomMessageBoxButtons.Ok);
+                this.AppCore.ShowMessageBox("Nessun ordine selezionato.", CustomMessageBoxType.Warning, CustomMessageBoxButtons.Ok);
                 RegisterEventHandlers();
                 return;
             }

@@ -3,8 +3,6 @@ using System.IO;
 using ORDERMAN.OmanDRV;
 using ORDERMAN.OmanDRV.Devices;
 using ORDERMAN.OmanDRV.HermesManager;
-using ORDERMAN.OmanDRV.Special.Interop;
-using ORDERMAN.OmanDRV.Utils;
 
 namespace Garverio.LaserSol
 {

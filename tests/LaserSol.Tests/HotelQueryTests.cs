@@ -130,7 +130,7 @@ namespace Garverio.LaserSol.Tests
         public void StoredFileIsReadAsHex()
         {
             string text = _hotel.Ha.GetDBFileEx(AppDefinitions.EXPCATEGORIES_FILENAME).HexStringToString();
-            Assert.StartsWith("1;1;1\r\n2;2;1\r\n", text);
+            Assert.StartsWith("1;1;1" + Environment.NewLine + "2;2;1" + Environment.NewLine, text);
             Assert.Equal("", _hotel.Ha.GetDBFileEx("missing.txt").HexStringToString());
         }
     }

@@ -57,7 +57,10 @@ namespace Garverio.Utils
             return result.ToString();
         }
 
-        /// <summary>Decodes pairs of hex digits into text ("" gives "").</summary>
+        /// <summary>
+        /// Decodes pairs of hex digits into text ("" gives ""), its lines separated by
+        /// Environment.NewLine.
+        /// </summary>
         public static string HexStringToString(this string hex)
         {
             if (string.IsNullOrEmpty(hex))
@@ -65,7 +68,7 @@ namespace Garverio.Utils
             var bytes = new byte[hex.Length / 2];
             for (int i = 0; i < bytes.Length; i++)
                 bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
-            return Encoding.Default.GetString(bytes);
+            return Encoding.Default.GetString(bytes).Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
         }
     }
 }
