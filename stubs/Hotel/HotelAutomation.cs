@@ -200,7 +200,7 @@ namespace Hotel
         public static string Write(string name, string text)
         {
             string path = Path.Combine(HotelSettings.SpoolDir, name + ".txt");
-            File.WriteAllText(path, text, Encoding.UTF8);
+            File.WriteAllText(path, text, new UTF8Encoding(false));
             return path;
         }
     }

@@ -279,7 +279,8 @@ namespace ORDERMAN.OmanDRV.Hermes.Forms
 
         internal override void Describe(StringBuilder text, HermesData data)
         {
-            text.AppendLine("  " + Name + ": " + Shown(data).Replace("\r\n", " / ").Replace("\n", " / "));
+            if (Name != null || Shown(data).Length > 0)
+                text.AppendLine("  " + Name + ": " + Shown(data).Replace("\r\n", " / ").Replace("\n", " / "));
         }
     }
 
@@ -328,7 +329,7 @@ namespace ORDERMAN.OmanDRV.Hermes.Forms
         {
         }
 
-        public string Text { get; set; }
+        public string Text { get; set; } = "";
 
         public void SetFocus()
         {

@@ -46,7 +46,7 @@ namespace ORDERMAN.OmanDRV.Hermes.Data
         {
             if (Value is int)
                 return data.Text((int)Value) ?? Value.ToString();
-            return Value is Image ? "" : ToString();
+            return Value is Image ? "[img" + ((Image)Value).Id + "]" : ToString();
         }
     }
 

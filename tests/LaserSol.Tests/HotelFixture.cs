@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using Garverio.OLE;
 using Garverio.OLE.HotelAutomationWrap;
 using MySqlConnector;
 using Xunit;
@@ -66,6 +67,27 @@ namespace Garverio.LaserSol.Tests
         public void Execute(string sql)
         {
             new ExecuteOLEQuery(Ha, sql).Execute();
+        }
+
+        /// <summary>Every table free, unlinked and unlocked.</summary>
+        public void ResetTables()
+        {
+            Execute("DELETE FROM MOVTAV");
+            Execute("UPDATE TAVOLI SET ORAOCCUPAZ = NULL, TAVPRINC = NULL, LOCKEDBY = NULL, CCORRENTE = NULL, LCORRENTE = NULL, STATO = 0, AVANZSEQ = 0, PROGRSEQ = 0");
+        }
+
+        /// <summary>A confirmed session on the table: Spaghetti with Parmigiano, then Acqua.</summary>
+        public TableObj Order(int table, string billRef = "")
+        {
+            var session = new TableObj(Ha, table);
+            session.Open();
+            session.Cameriere = 1;
+            session.Listino = 1;
+            session.AddPlate(0, 201, "Spaghetti al pomodoro", 2, 2, AppDefinitions.DEF_PRICE, PrintLineType.tcNormale, "0", 0, false, billRef, null);
+            session.AddPlate(0, 251, "Parmigiano", 2, 2, AppDefinitions.DEF_PRICE, PrintLineType.tcNormale, "0", 0, false, billRef, null);
+            session.AddPlate(0, 401, "Acqua minerale", 1, 1, AppDefinitions.DEF_PRICE, PrintLineType.tcNoStampa_Attesa, "0", 0, false, billRef, null);
+            session.Confirm();
+            return session;
         }
 
         public void Dispose()

@@ -22,18 +22,9 @@ namespace Garverio.LaserSol.Tests
             return Directory.GetFiles(HotelFixture.SpoolDir, prefix + "*").OrderBy(f => File.GetLastWriteTimeUtc(f)).ThenBy(f => f).ToArray();
         }
 
-        /// <summary>A confirmed session on the table: Spaghetti with Parmigiano, then Acqua.</summary>
         private TableObj Order(int table, string billRef = "")
         {
-            var session = new TableObj(_hotel.Ha, table);
-            session.Open();
-            session.Cameriere = 1;
-            session.Listino = 1;
-            session.AddPlate(0, 201, "Spaghetti al pomodoro", 2, 2, AppDefinitions.DEF_PRICE, PrintLineType.tcNormale, "0", 0, false, billRef, null);
-            session.AddPlate(0, 251, "Parmigiano", 2, 2, AppDefinitions.DEF_PRICE, PrintLineType.tcNormale, "0", 0, false, billRef, null);
-            session.AddPlate(0, 401, "Acqua minerale", 1, 1, AppDefinitions.DEF_PRICE, PrintLineType.tcNoStampa_Attesa, "0", 0, false, billRef, null);
-            session.Confirm();
-            return session;
+            return _hotel.Order(table, billRef);
         }
 
         private int LineId(int table, int plate)

@@ -98,8 +98,8 @@ namespace Garverio.LaserSol.Tests
             Assert.Contains("Versione rilevata:  / 1.10", Terminals.Screen(output, "[1002] MFE_FirmwareTooOldForm"));
             Assert.True(output.IndexOf("[1001] MFE_SynchResourcesForm") < output.IndexOf("[1001] MFE_SynchDataForm"));
             string login = Terminals.Screen(output, "[1001] MFE_LoginForm");
-            Assert.Contains("- Mario", login);
-            Assert.Contains("- Anna", login);
+            Assert.Contains("| Mario", login);
+            Assert.Contains("| Anna", login);
         }
     }
 }
