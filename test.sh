@@ -13,4 +13,4 @@ dotnet build LaserSol.slnx -nologo -v q
 stubs/Hotel/mariadb.sh stop; sleep 1; rm -rf "$HOTEL_DATADIR" "$HOTEL_SPOOL"
 stubs/Hotel/mariadb.sh start
 trap 'stubs/Hotel/mariadb.sh stop' EXIT
-dotnet test LaserSol.slnx --no-build -nologo
+dotnet test LaserSol.slnx --no-build -nologo "$@"

@@ -298,6 +298,14 @@ namespace ORDERMAN.OmanDRV.Hermes.Forms
         public bool Enabled { set; internal get; } = true;
         public string Style { set; internal get; }
 
+        internal override void Describe(StringBuilder text, HermesData data)
+        {
+            if (Name == null && Shown(data).Length == 0 && Icon != null)
+                text.AppendLine("  [img" + Icon.Id + "]");
+            else
+                base.Describe(text, data);
+        }
+
         internal void Press()
         {
             Click?.Invoke(this, EventArgs.Empty);

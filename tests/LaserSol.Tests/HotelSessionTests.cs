@@ -15,6 +15,7 @@ namespace Garverio.LaserSol.Tests
         public HotelSessionTests(HotelFixture hotel)
         {
             _hotel = hotel;
+            _hotel.ResetTables();
         }
 
         private static string[] Spool(string prefix)

@@ -54,7 +54,6 @@ namespace Garverio.LaserSol.Tests
             Assert.Contains("Sol.1001.KeyboardLayout=ABC", settings);
             Assert.Contains("lblMessage: Sincronizzare liste?", output);
             Assert.True(output.LastIndexOf("[1001] MFE_SynchDataForm") > output.IndexOf("> press btnForceDataSynch"));
-            Run(Steps("on 1001", "wait MFE_LoginForm", "press btnChangeTheme", "press btnKeyBoardLayout"));
         }
 
         [Fact]
@@ -79,7 +78,6 @@ namespace Garverio.LaserSol.Tests
             Assert.Contains("btnZone: Terrazza", output);
             Assert.Contains("- [img8] | T7", output);
             Assert.Contains("Sol.1001.MFE_TablesMapForm.lstTables=4", File.ReadAllText(AppStatic.GetSettingsFilePath()));
-            Run(Login(), Steps("press btnColumns", "press btnColumns", "press btnColumns"));
         }
 
         [Fact]

@@ -26,16 +26,24 @@ namespace Garverio.LaserSol.Tests
         {
             if (_started)
                 return;
-            File.WriteAllText(Path.Combine(AppStatic.GetExeDir(), AppDefinitions.DEF_SETTINGSFILENAME), "ComConnectionDelay=0\nComConnectionAttempts=3\n");
+            Settings();
             AppStatic.SetAppLanguage(AppDefinitions.DEF_LANGUAGE);
             AppStatic.CalculateResourcesChecksum();
             _started = true;
+        }
+
+        /// <summary>The settings every run starts from: favourites hidden on the orders screen.</summary>
+        private static void Settings()
+        {
+            File.WriteAllText(Path.Combine(AppStatic.GetExeDir(), AppDefinitions.DEF_SETTINGSFILENAME),
+                "ComConnectionDelay=0\nComConnectionAttempts=3\nSol.1001.MFE_OrdersForm.ShowFavourites=False\n");
         }
 
         public static string Run(params string[] script)
         {
             lock (Lock)
             {
+                Settings();
                 Start();
                 string file = Path.GetTempFileName();
                 File.WriteAllLines(file, script);
