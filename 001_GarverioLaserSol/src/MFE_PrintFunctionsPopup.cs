@@ -184,7 +184,7 @@ namespace Garverio.LaserSol
                     break;
                 case PrintDocumentType.ScontrinoAndPrecontoBT:
                     checkableTypes.Add(OperatorAllowedDocs.SC);
-                    checkableTypes.Add(OperatorAllowedDocs.PR);
+                    checkableTypes.Add(OperatorAllowedDocs.PC);
                     break;
             }
 

@@ -201,7 +201,7 @@ namespace Garverio.LaserSol
                     // with a SERVIZIO of 10 adds a line of 8. A value of zero or less adds no
                     // line.
                     if (serviceCharge > decimal.Zero)
-                        conto.AddLine(0, -1, string.Format("Servizio: {0:C}", serviceCharge), 1, conto.BillTotal * serviceCharge / 100, 0, false, "");
+                        conto.AddLine(0, -1, string.Format("Servizio: {0}%", serviceCharge), 1, conto.BillTotal * serviceCharge / 100, 0, false, "");
 
                     conto.SuspendedAmount = decimal.Zero;
                     // This is the same card test used when the card was attached to the bill.
@@ -214,7 +214,7 @@ namespace Garverio.LaserSol
                             // applies to the service. For example, a total of 88 with a 10%
                             // discount adds a line of -8.8.
                             decimal discountAmount = -conto.BillTotal * (cardInfo.Discount / 100);
-                            conto.AddLine(0, -1, string.Format("Sconto card: {0:C}%", cardInfo.Discount), 1, discountAmount, 0, false, "");
+                            conto.AddLine(0, -1, string.Format("Sconto card: {0}%", cardInfo.Discount), 1, discountAmount, 0, false, "");
                         }
 
                         // This tops the bill up to the card's minimum charge. For example, with a

@@ -302,12 +302,16 @@ namespace ORDERMAN.OmanDRV.Hermes.Forms
         {
             if (Name == null && Shown(data).Length == 0 && Icon != null)
                 text.AppendLine("  [img" + Icon.Id + "]");
+            else if (!Enabled)
+                text.AppendLine("  " + Name + ": " + Shown(data) + " (disabled)");
             else
                 base.Describe(text, data);
         }
 
         internal void Press()
         {
+            if (!Enabled)
+                throw new InvalidOperationException("button " + Name + " is disabled");
             Click?.Invoke(this, EventArgs.Empty);
             if (Postback)
                 Form.DoPostback();

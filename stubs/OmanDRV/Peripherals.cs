@@ -123,8 +123,10 @@ namespace ORDERMAN.OmanDRV.Hermes.Bluetooth
         {
             public Job(BeltPrinter printer)
             {
-                Commands = new BeltPrinterCommands(text =>
+                // The printer takes its time: the result comes back on another thread.
+                Commands = new BeltPrinterCommands(text => new System.Threading.Thread(() =>
                 {
+                    System.Threading.Thread.Sleep(300);
                     BeltPrinterJobResultCode result = printer.NextResult;
                     printer.NextResult = BeltPrinterJobResultCode.Success;
                     if (result == BeltPrinterJobResultCode.Success)
@@ -132,7 +134,7 @@ namespace ORDERMAN.OmanDRV.Hermes.Bluetooth
                     else
                         printer._terminal.Print("[" + printer._terminal.SerialNumber + "] BELTPRINTER " + result + Environment.NewLine);
                     Completed?.Invoke(this, new BeltprinterEventArgs(result));
-                });
+                }) { IsBackground = true }.Start());
             }
 
             public event EventHandler<BeltprinterEventArgs> Completed;

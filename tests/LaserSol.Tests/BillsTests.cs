@@ -1,0 +1,154 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Garverio.LaserSol.Tests
+{
+    /// <summary>Bills, split bill, belt printer, order card and messages, as a waiter does them.</summary>
+    [Collection("Hotel")]
+    public class BillsTests
+    {
+        private readonly HotelFixture _hotel;
+
+        public BillsTests(HotelFixture hotel)
+        {
+            _hotel = hotel;
+            _hotel.ResetTables();
+        }
+
+        /// <summary>The waiter opens T5 (10% service) with two covers and a lasagne.</summary>
+        private static string[] Order(string waiter = "Mario", string password = "1234", string options = "")
+        {
+            return new[]
+            {
+                "on 1001 " + options, "wait MFE_LoginForm", "pick lstUsers " + waiter, "type txtPassword " + password, "press btnConfirm", "wait MFE_TablesMapForm",
+                "gesture lstTables T5 LongPress region=1", "wait MFE_CoverChargeForm", "type txtValue 2", "press btnConfirm", "wait MFE_OrdersForm",
+                "pick lstPlates Primi", "click lstPlates Lasagne"
+            };
+        }
+
+        private static string[] Print(string document)
+        {
+            return new[] { "press btnPrint", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_PrintFunctionsPopup", "pick lstDocumentTypes " + document };
+        }
+
+        private static string Document(string type)
+        {
+            return File.ReadAllText(Directory.GetFiles(HotelFixture.SpoolDir, "documento-" + type + "-*").OrderBy(File.GetLastWriteTimeUtc).ThenBy(f => f).Last());
+        }
+
+        private string Table(string column) => _hotel.Value("SELECT " + column + " FROM TAVOLI WHERE CODICE = 5");
+
+        [Fact]
+        public void PrintedReceiptClosesTheBillAndPrecontoLeavesTheTableBusy()
+        {
+            string output = OrdersTests.Run(Order(), Print("Ricevuta"), new[] { "wait MFE_TablesMapForm" });
+            string receipt = Document("tdRicevuta");
+            Assert.Contains("1 x Lasagne alla bolognese 10.00 = 10.00", receipt);
+            Assert.Contains("Servizio: 10.00%", receipt);
+            Assert.Contains("TOTALE 15.40", receipt);
+            Assert.Contains("[img8] | T5", Terminals.Screen(output, "[1001] MFE_TablesMapForm"));
+            Assert.Null(Table("ORAOCCUPAZ"));
+
+            output = OrdersTests.Run(Order(), Print("Preconto"), new[] { "wait MFE_TablesMapForm" });
+            Assert.Contains("TOTALE 15.40", Document("tdProforma"));
+            Assert.Contains("[img7] | T5", Terminals.Screen(output, "[1001] MFE_TablesMapForm"));
+            Assert.Equal("1", Table("STATO"));
+        }
+
+        [Fact]
+        public void WaiterWithoutTheRightIsRefusedThatDocument()
+        {
+            string output = OrdersTests.Run(Order("Anna", "0000"), Print("Proforma"), new[] { "wait MFE_MessageBox" });
+            Assert.Contains("Utente non abilitato alla stampa / del documento selezionato", output);
+        }
+
+        [Fact]
+        public void CashRegisterIsChosenFirstWhenThereAreTwo()
+        {
+            _hotel.Execute("UPDATE HS_PARAMETRI SET VALORE = '2_Cassa1_0_0|3_Cassa2_0_0' WHERE NOME = '7Ext_Rc_EthECRList'");
+            try
+            {
+                string output = OrdersTests.Run(Order(), new[] { "press btnPrint", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_PrintFunctionsPopup",
+                    "pick lstECRDestinations Cassa2", "pick lstDocumentTypes Scontrino", "wait MFE_TablesMapForm" });
+                Assert.Contains("- Cassa1", Terminals.Screen(output, "[1001] MFE_PrintFunctionsPopup"));
+                Assert.Contains("TOTALE 15.40", Document("tdCassaElettronica"));
+            }
+            finally
+            {
+                _hotel.Execute("UPDATE HS_PARAMETRI SET VALORE = NULL WHERE NOME = '7Ext_Rc_EthECRList'");
+            }
+        }
+
+        [Fact]
+        public void SplitBillPrintsThePartToPayAndTheRestStays()
+        {
+            OrdersTests.Run(Order(), new[] { "press btnConfirm", "wait MFE_TablesMapForm", "gesture lstTables T5 LongPress region=1", "wait MFE_OrdersForm",
+                "press btnFunctions", "wait MFE_OrderFunctionsPopup", "pick lstOrderFunctions Dividi conto", "wait MFE_OrdersSplitForm",
+                "gesture lstOrders Coperto Tap cell=2", "press btnPrint", "wait MFE_PrintFunctionsPopup", "pick lstDocumentTypes Ricevuta", "wait MFE_OrdersSplitForm" });
+            string receipt = Document("tdRicevuta");
+            Assert.Contains("1 x Coperto 2.00", receipt);
+            Assert.DoesNotContain("Lasagne", receipt);
+            Assert.Equal("1.000", _hotel.Value("SELECT QUANT FROM MOVTAV WHERE TAVOLO = 5 AND PIATTO = 901"));
+            Assert.NotNull(_hotel.Value("SELECT ID FROM MOVTAV WHERE TAVOLO = 5 AND PIATTO = 202"));
+        }
+
+        [Fact]
+        public void BeltPrinterPrintsTheSlipAndRetriesWhenOutOfPaper()
+        {
+            int registered = int.Parse(_hotel.Value("SELECT COUNT(*) AS N FROM HS_DOCUMENTI WHERE TAVOLO = 5"));
+            string output = OrdersTests.Run(Order(options: "beltprinter"), new[] { "printer OutOfPaper" }, Print("Preconto BT"),
+                new[] { "wait MFE_MessageBox", "press btnConfirm", "sleep 600" });
+            Assert.Contains("[1001] BELTPRINTER OutOfPaper", output);
+            Assert.Contains("carta mancante", output);
+            Assert.Contains("TOTALE: ¤15.40", output.Substring(output.IndexOf("[1001] BELTPRINTER" + System.Environment.NewLine)));
+            Assert.Equal((registered + 1).ToString(), _hotel.Value("SELECT COUNT(*) AS N FROM HS_DOCUMENTI WHERE TAVOLO = 5"));
+
+            _hotel.ResetTables();
+            output = OrdersTests.Run(Order(), Print("Preconto BT"), new[] { "wait MFE_MessageBox" });
+            Assert.Contains("Stampante Bluetooth non / configurata o non connessa.", output);
+        }
+
+        [Fact]
+        public void OrderCardDiscountAndMinimumChargeReachTheBill()
+        {
+            string output = OrdersTests.Run(Order(options: "ordercard"), new[] { "press btnOpenCardReader", "wait MFE_OrdersCardForm", "card 0A1B2C3D", "print",
+                "press btnConfirm", "wait MFE_OrdersForm" }, Print("Ricevuta"), new[] { "wait MFE_TablesMapForm" });
+            Assert.Contains("Titolare: Bianchi Carla", Terminals.Screen(output, "[1001] MFE_OrdersCardForm"));
+            string receipt = Document("tdRicevuta");
+            Assert.Contains("Sconto card: 10.00%", receipt);
+            // 15.40 less 10% is 13.86, raised to the card's minimum charge of 20.
+            Assert.Contains("Servizio card", receipt);
+            Assert.Contains("TOTALE 20.00", receipt);
+            Assert.Contains("Card 680894467: 20.00", receipt);
+        }
+
+        [Fact]
+        public void CardThatDoesNotCoverTheBillIsRefusedAndNoReaderNoCard()
+        {
+            string output = OrdersTests.Run(Order(options: "ordercard"), new[] { "press btnOpenCardReader", "wait MFE_OrdersCardForm", "card 11223344", "print",
+                "press btnConfirm", "wait MFE_OrdersForm", "press btnPrint", "wait MFE_MessageBox" });
+            Assert.Contains("POSSIBILE", output);
+            Assert.Contains("disponibilità non copre", output);
+            output = Terminals.Run(Order().Concat(new[] { "press btnOpenCardReader" }).ToArray());
+            Assert.Contains("btnOpenCardReader: Card (disabled)", Terminals.Screen(output, "[1001] MFE_OrdersForm"));
+        }
+
+        [Fact]
+        public void HandDrawnMessageReachesItsDestination()
+        {
+            string output = OrdersTests.Run(TablesMapTests.Login(), new[] { "press btnTableFunctions", "wait MFE_TableFunctionsPopup",
+                "pick lstTableFunctions Invia messaggio", "wait MFE_FaxMessageForm", "press btnConfirm", "wait MFE_MessageBox", "press btnConfirm",
+                "wait MFE_FaxMessageForm", "pick lstDestinations Bar", "press btnConfirm", "wait MFE_MessageBox", "press btnConfirm",
+                "press btnTableFunctions", "wait MFE_TableFunctionsPopup", "pick lstTableFunctions Invia messaggio", "wait MFE_FaxMessageForm",
+                "draw faxMsg", "pick lstDestinations Bar", "press btnConfirm", "wait MFE_MessageBox" });
+            Assert.Contains("lblMessage: Nessuna destinazione selezionata", output);
+            Assert.Contains("lblMessage: Immagine non valida.", output);
+            Assert.Contains("Messaggio inviato", Terminals.Screen(output, "[1001] MFE_MessageBox"));
+            string message = File.ReadAllText(Directory.GetFiles(HotelFixture.SpoolDir, "messaggio-*").OrderBy(File.GetLastWriteTimeUtc).ThenBy(f => f).Last());
+            Assert.Contains("MESSAGGIO DISEGNATO", message);
+            Assert.Contains("Destinazione: 2 Bar", message);
+            Assert.Contains("Mittente: 1001", message);
+        }
+    }
+}
