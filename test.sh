@@ -1,6 +1,7 @@
 #!/bin/bash
 # Builds the solution and runs the tests, starting what they need: a private MariaDB for the Hotel
-# stand-in (its own data folder and port, fresh each run).
+# stand-in (its own data folder and port, fresh each run) and the Key Vault stand-in (its
+# certificate and host name are set up on this machine by stubs/KeyVault/setup.sh, as root).
 set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
@@ -12,5 +13,6 @@ export HOTEL_SPOOL="$PWD/.testdata/spool"
 dotnet build LaserSol.slnx -nologo -v q
 stubs/Hotel/mariadb.sh stop; sleep 1; rm -rf "$HOTEL_DATADIR" "$HOTEL_SPOOL"
 stubs/Hotel/mariadb.sh start
-trap 'stubs/Hotel/mariadb.sh stop' EXIT
+stubs/KeyVault/setup.sh start
+trap 'stubs/Hotel/mariadb.sh stop; stubs/KeyVault/setup.sh stop' EXIT
 dotnet test LaserSol.slnx --no-build -nologo "$@"
