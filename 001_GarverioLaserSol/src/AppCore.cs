@@ -532,7 +532,7 @@ namespace Garverio.LaserSol
 		{
 			if (_changeBillRefDescriptionPopup == null)
 				_changeBillRefDescriptionPopup = new MFE_ChangeBillRefDescriptionPopup(_device);
-			_changeBillRefDescriptionPopup.Show();
+			_changeBillRefDescriptionPopup.Show(billRefDescription);
 			HideForm(currentForm);
 		}
 
