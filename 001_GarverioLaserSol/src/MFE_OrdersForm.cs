@@ -488,7 +488,8 @@ namespace Garverio.LaserSol
 		private void ToggleModifier(ListItem item)
 		{
 			string modifier = item.Cells[0].ToString();
-			SwitchModifier(modifier);
+			item.Cells[0].Value = SwitchModifier(modifier).Trim();
+			(item.Tag as Order).Modifier = (string)item.Cells[0].Value;
 		}
 
 		private string SwitchModifier(string modifier)

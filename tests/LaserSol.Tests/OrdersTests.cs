@@ -94,7 +94,10 @@ namespace Garverio.LaserSol.Tests
         {
             Run(OpenTable(), Steps("pick lstPlates Secondi", "click lstPlates Cotoletta region=1", "wait MFE_PlateVariationsForm", "gesture lstVariations Patatine Tap",
                 "press btnConfirm", "wait MFE_OrdersForm", "click lstPlates Pollo region=1", "wait MFE_PlateVariationsForm", "gesture lstVariations Patatine Tap",
-                "gesture lstVariations Patatine Tap", "press btnConfirm", "wait MFE_OrdersForm", "press btnConfirm", "wait MFE_TablesMapForm"));
+                "gesture lstVariations Patatine Tap", "press btnConfirm", "wait MFE_OrdersForm", "press btnCategory", "pick lstPlates Primi",
+                "click lstPlates Lasagne region=1", "wait MFE_PlateVariationsForm", "gesture lstVariations Parmigiano Tap", "press btnConfirm",
+                "wait MFE_OrdersForm", "gesture lstOrders Parmigiano Drag cell=0", "press btnConfirm", "wait MFE_TablesMapForm"));
+            Assert.Equal("-1.000", Line(251, "QUANT"));
             Assert.Equal(Line(303, "ID"), _hotel.Value("SELECT IDMOVCOLLEG FROM MOVTAV WHERE PIATTO = 351 AND QUANT > 0"));
             Assert.Equal(Line(304, "ID"), _hotel.Value("SELECT IDMOVCOLLEG FROM MOVTAV WHERE PIATTO = 351 AND QUANT < 0"));
             // The variation is priced at 10% of its plate (Cotoletta 14.00).
