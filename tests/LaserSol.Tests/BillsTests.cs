@@ -110,6 +110,17 @@ namespace Garverio.LaserSol.Tests
         }
 
         [Fact]
+        public void ProformaAndTillReceiptWithPrecontoOnTheBeltPrinter()
+        {
+            string output = OrdersTests.Run(Order(options: "beltprinter"), Print("Proforma BT"), new[] { "sleep 600", "wait MFE_TablesMapForm",
+                "gesture lstTables T5 LongPress region=1", "wait MFE_CoverChargeForm", "type txtValue 1", "press btnConfirm", "wait MFE_OrdersForm",
+                "pick lstPlates Primi", "click lstPlates Spaghetti" }, Print("Scontrino + Preconto BT"), new[] { "sleep 600", "wait MFE_TablesMapForm" });
+            Assert.Contains("TOTALE: ¤15.40", output);
+            Assert.Contains("TOTALE: ¤11.00", output);
+            Assert.Contains("TOTALE 11.00", Document("tdCassaElettronica"));
+        }
+
+        [Fact]
         public void OrderCardDiscountAndMinimumChargeReachTheBill()
         {
             string output = OrdersTests.Run(Order(options: "ordercard"), new[] { "press btnOpenCardReader", "wait MFE_OrdersCardForm", "card 0A1B2C3D", "print",
