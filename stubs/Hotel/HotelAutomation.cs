@@ -38,12 +38,8 @@ namespace Hotel
 
         internal static string Company => HotelDatabase.CompanyDatabase;
 
+        /// <summary>Raised when the server shuts down (this stand-in keeps running).</summary>
         public event Action OnQuit;
-
-        internal void Quit()
-        {
-            OnQuit?.Invoke();
-        }
 
         public Tavolo this[int tableId] => new Tavolo(this, tableId);
 

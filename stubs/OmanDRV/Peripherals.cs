@@ -174,18 +174,15 @@ namespace ORDERMAN.OmanDRV.Hermes.Ordercard
 
     public class HermesOrderCard
     {
-        internal bool Enabled { get; private set; }
-
         public event EventHandler<ResultEventArgs> ResultReceived;
 
+        /// <summary>Starts polling for cards; the simulated reader reads when the script gives it a card.</summary>
         public void Enable(int intervalSeconds)
         {
-            Enabled = true;
         }
 
         public void Disable()
         {
-            Enabled = false;
         }
 
         internal void Read(ResultEventArgs.ReadOrdercardResult result, byte[] transponderId)

@@ -110,12 +110,10 @@ namespace ORDERMAN.OmanDRV.Hermes.Data
 
         public RecordSet(int id, RecordDataDefinition definition, string name)
         {
-            Id = id;
             Definition = definition;
             Name = name;
         }
 
-        internal int Id { get; }
         public RecordDataDefinition Definition { get; }
         public string Name { get; }
 

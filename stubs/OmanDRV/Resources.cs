@@ -77,15 +77,7 @@ namespace ORDERMAN.OmanDRV.Hermes.Resources
                     return _images[id];
                 }
             });
-            KeyboardDefinitions = new ResourceIndex<string, KeyboardDefinition>(name =>
-            {
-                lock (_keyboards)
-                {
-                    if (!_keyboards.ContainsKey(name))
-                        _keyboards[name] = new KeyboardDefinition(name);
-                    return _keyboards[name];
-                }
-            });
+            KeyboardDefinitions = new ResourceIndex<string, KeyboardDefinition>(name => _keyboards[name]);
             RecordDefinitions = new ResourceIndex<string, RecordDefinition>(name => _records[name]);
         }
 
@@ -105,13 +97,14 @@ namespace ORDERMAN.OmanDRV.Hermes.Resources
             _path = resourcesPath;
             _layouts.Clear();
             _records.Clear();
+            _keyboards.Clear();
             foreach (string line in Lines(Path.Combine(resourcesPath, "records.def")))
             {
                 string[] parts = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
                 _records[parts[0]] = new RecordDefinition(parts[0], int.Parse(parts[1]));
             }
             foreach (string name in Lines(Path.Combine(resourcesPath, "keyboards.txt")))
-                KeyboardDefinitions[name].ToString();
+                _keyboards[name] = new KeyboardDefinition(name);
             foreach (string file in Directory.GetFiles(resourcesPath, "*.layout"))
             {
                 var controls = new List<LayoutControl>();

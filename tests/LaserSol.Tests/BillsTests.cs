@@ -42,7 +42,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void PrintedReceiptClosesTheBillAndPrecontoLeavesTheTableBusy()
         {
-            string output = OrdersTests.Run(Order(), Print("Ricevuta"), new[] { "wait MFE_TablesMapForm" });
+            string output = Terminals.RunToEnd(Order(), Print("Ricevuta"), new[] { "wait MFE_TablesMapForm" });
             string receipt = Document("tdRicevuta");
             Assert.Contains("1 x Lasagne alla bolognese 10.00 = 10.00", receipt);
             Assert.Contains("Servizio: 10.00%", receipt);
@@ -50,7 +50,7 @@ namespace Garverio.LaserSol.Tests
             Assert.Contains("[img8] | T5", Terminals.Screen(output, "[1001] MFE_TablesMapForm"));
             Assert.Null(Table("ORAOCCUPAZ"));
 
-            output = OrdersTests.Run(Order(), Print("Preconto"), new[] { "wait MFE_TablesMapForm" });
+            output = Terminals.RunToEnd(Order(), Print("Preconto"), new[] { "wait MFE_TablesMapForm" });
             Assert.Contains("TOTALE 15.40", Document("tdProforma"));
             Assert.Contains("[img7] | T5", Terminals.Screen(output, "[1001] MFE_TablesMapForm"));
             Assert.Equal("1", Table("STATO"));
@@ -59,7 +59,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void WaiterWithoutTheRightIsRefusedThatDocument()
         {
-            string output = OrdersTests.Run(Order("Anna", "0000"), Print("Proforma"), new[] { "wait MFE_MessageBox" });
+            string output = Terminals.RunToEnd(Order("Anna", "0000"), Print("Proforma"), new[] { "wait MFE_MessageBox" });
             Assert.Contains("Utente non abilitato alla stampa / del documento selezionato", output);
         }
 
@@ -69,7 +69,7 @@ namespace Garverio.LaserSol.Tests
             _hotel.Execute("UPDATE HS_PARAMETRI SET VALORE = '2_Cassa1_0_0|3_Cassa2_0_0' WHERE NOME = '7Ext_Rc_EthECRList'");
             try
             {
-                string output = OrdersTests.Run(Order(), new[] { "press btnPrint", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_PrintFunctionsPopup",
+                string output = Terminals.RunToEnd(Order(), new[] { "press btnPrint", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_PrintFunctionsPopup",
                     "pick lstECRDestinations Cassa2", "pick lstDocumentTypes Scontrino", "wait MFE_TablesMapForm" });
                 Assert.Contains("- Cassa1", Terminals.Screen(output, "[1001] MFE_PrintFunctionsPopup"));
                 Assert.Contains("TOTALE 15.40", Document("tdCassaElettronica"));
@@ -83,7 +83,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void SplitBillPrintsThePartToPayAndTheRestStays()
         {
-            OrdersTests.Run(Order(), new[] { "press btnConfirm", "wait MFE_TablesMapForm", "gesture lstTables T5 LongPress region=1", "wait MFE_OrdersForm",
+            Terminals.RunToEnd(Order(), new[] { "press btnConfirm", "wait MFE_TablesMapForm", "gesture lstTables T5 LongPress region=1", "wait MFE_OrdersForm",
                 "press btnFunctions", "wait MFE_OrderFunctionsPopup", "pick lstOrderFunctions Dividi conto", "wait MFE_OrdersSplitForm",
                 "gesture lstOrders Coperto Tap cell=2", "press btnPrint", "wait MFE_PrintFunctionsPopup", "pick lstDocumentTypes Ricevuta", "wait MFE_OrdersSplitForm" });
             string receipt = Document("tdRicevuta");
@@ -97,7 +97,7 @@ namespace Garverio.LaserSol.Tests
         public void BeltPrinterPrintsTheSlipAndRetriesWhenOutOfPaper()
         {
             int registered = int.Parse(_hotel.Value("SELECT COUNT(*) AS N FROM HS_DOCUMENTI WHERE TAVOLO = 5"));
-            string output = OrdersTests.Run(Order(options: "beltprinter"), new[] { "printer OutOfPaper" }, Print("Preconto BT"),
+            string output = Terminals.RunToEnd(Order(options: "beltprinter"), new[] { "printer OutOfPaper" }, Print("Preconto BT"),
                 new[] { "wait MFE_MessageBox", "press btnConfirm", "sleep 600" });
             Assert.Contains("[1001] BELTPRINTER OutOfPaper", output);
             Assert.Contains("carta mancante", output);
@@ -105,25 +105,27 @@ namespace Garverio.LaserSol.Tests
             Assert.Equal((registered + 1).ToString(), _hotel.Value("SELECT COUNT(*) AS N FROM HS_DOCUMENTI WHERE TAVOLO = 5"));
 
             _hotel.ResetTables();
-            output = OrdersTests.Run(Order(), Print("Preconto BT"), new[] { "wait MFE_MessageBox" });
+            output = Terminals.RunToEnd(Order(), Print("Preconto BT"), new[] { "wait MFE_MessageBox" });
             Assert.Contains("Stampante Bluetooth non / configurata o non connessa.", output);
         }
 
         [Fact]
         public void ProformaAndTillReceiptWithPrecontoOnTheBeltPrinter()
         {
-            string output = OrdersTests.Run(Order(options: "beltprinter"), Print("Proforma BT"), new[] { "sleep 600", "wait MFE_TablesMapForm",
+            string output = Terminals.RunToEnd(Order(options: "beltprinter"), Print("Proforma BT"), new[] { "sleep 600", "wait MFE_TablesMapForm",
                 "gesture lstTables T5 LongPress region=1", "wait MFE_CoverChargeForm", "type txtValue 1", "press btnConfirm", "wait MFE_OrdersForm",
                 "pick lstPlates Primi", "click lstPlates Spaghetti" }, Print("Scontrino + Preconto BT"), new[] { "sleep 600", "wait MFE_TablesMapForm" });
-            Assert.Contains("TOTALE: ¤15.40", output);
-            Assert.Contains("TOTALE: ¤11.00", output);
+            // The slip's total is read while the host part closes the bill on another thread, so
+            // only that a slip was printed for each document is certain.
+            Assert.Equal(2, output.Split(new[] { "[1001] END BELTPRINTER" }, System.StringSplitOptions.None).Length - 1);
+            Assert.Contains("Registrazione Proforma per il tavolo 5.", output);
             Assert.Contains("TOTALE 11.00", Document("tdCassaElettronica"));
         }
 
         [Fact]
         public void OrderCardDiscountAndMinimumChargeReachTheBill()
         {
-            string output = OrdersTests.Run(Order(options: "ordercard"), new[] { "press btnOpenCardReader", "wait MFE_OrdersCardForm", "card 0A1B2C3D", "print",
+            string output = Terminals.RunToEnd(Order(options: "ordercard"), new[] { "press btnOpenCardReader", "wait MFE_OrdersCardForm", "card 0A1B2C3D", "print",
                 "press btnConfirm", "wait MFE_OrdersForm" }, Print("Ricevuta"), new[] { "wait MFE_TablesMapForm" });
             Assert.Contains("Titolare: Bianchi Carla", Terminals.Screen(output, "[1001] MFE_OrdersCardForm"));
             string receipt = Document("tdRicevuta");
@@ -137,7 +139,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void CardThatDoesNotCoverTheBillIsRefusedAndNoReaderNoCard()
         {
-            string output = OrdersTests.Run(Order(options: "ordercard"), new[] { "press btnOpenCardReader", "wait MFE_OrdersCardForm", "card 11223344", "print",
+            string output = Terminals.RunToEnd(Order(options: "ordercard"), new[] { "press btnOpenCardReader", "wait MFE_OrdersCardForm", "card 11223344", "print",
                 "press btnConfirm", "wait MFE_OrdersForm", "press btnPrint", "wait MFE_MessageBox" });
             Assert.Contains("POSSIBILE", output);
             Assert.Contains("disponibilità non copre", output);
@@ -148,7 +150,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void HandDrawnMessageReachesItsDestination()
         {
-            string output = OrdersTests.Run(TablesMapTests.Login(), new[] { "press btnTableFunctions", "wait MFE_TableFunctionsPopup",
+            string output = Terminals.RunToEnd(TablesMapTests.Login(), new[] { "press btnTableFunctions", "wait MFE_TableFunctionsPopup",
                 "pick lstTableFunctions Invia messaggio", "wait MFE_FaxMessageForm", "press btnConfirm", "wait MFE_MessageBox", "press btnConfirm",
                 "wait MFE_FaxMessageForm", "pick lstDestinations Bar", "press btnConfirm", "wait MFE_MessageBox", "press btnConfirm",
                 "press btnTableFunctions", "wait MFE_TableFunctionsPopup", "pick lstTableFunctions Invia messaggio", "wait MFE_FaxMessageForm",

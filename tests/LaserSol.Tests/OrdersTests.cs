@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Garverio.OLE.HotelAutomationWrap;
 using Xunit;
+using static Garverio.LaserSol.Tests.Terminals;
 
 namespace Garverio.LaserSol.Tests
 {
@@ -26,15 +27,6 @@ namespace Garverio.LaserSol.Tests
             }).ToArray();
         }
 
-        internal static string Run(params string[][] parts)
-        {
-            string output = Terminals.Run(parts.SelectMany(p => p).ToArray());
-            Terminals.Ended(output);
-            return output;
-        }
-
-        private static string[] Steps(params string[] steps) => steps;
-
         private string Line(int plate, string column) => _hotel.Value("SELECT " + column + " FROM MOVTAV WHERE TAVOLO = 1 AND PIATTO = " + plate);
 
         private static string LastTicket()
@@ -45,7 +37,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void AddByCategoryRefusesSoldOutChecksStockAndAsksWeightAndPrice()
         {
-            string output = Run(OpenTable(), Steps("pick lstPlates Antipasti", "click lstPlates Ostriche", "wait MFE_MessageBox", "press btnConfirm",
+            string output = RunToEnd(OpenTable(), Steps("pick lstPlates Antipasti", "click lstPlates Ostriche", "wait MFE_MessageBox", "press btnConfirm",
                 "click lstPlates Prosciutto", "wait MFE_MessageBox", "press btnConfirm", "press btnCategory", "pick lstPlates Secondi",
                 "click lstPlates Fiorentina", "wait MFE_AmountEditorForm", "type txtValue 1.2", "press btnConfirm", "wait MFE_OrdersForm",
                 "click lstPlates Pesce", "wait MFE_PriceEditorForm", "type txtValue 18", "press btnConfirm", "wait MFE_OrdersForm", "press btnConfirm", "wait MFE_TablesMapForm"));
@@ -61,7 +53,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void FavouriteAddsItsPlate()
         {
-            Run(TablesMapTests.Login(), Steps("gesture lstTables T1 LongPress region=1", "wait MFE_CoverChargeForm", "press btnCancel", "wait MFE_OrdersForm",
+            RunToEnd(TablesMapTests.Login(), Steps("gesture lstTables T1 LongPress region=1", "wait MFE_CoverChargeForm", "press btnCancel", "wait MFE_OrdersForm",
                 "press btnFavourites", "press Bruschetta", "press btnConfirm", "wait MFE_TablesMapForm"));
             Assert.Equal("5.0000", Line(101, "PREZZO"));
         }
@@ -69,7 +61,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void SearchNeedsThreeCharactersAndAddsTheResultChosen()
         {
-            string output = Run(OpenTable(), Steps("press btnSearchPlate", "wait MFE_PlateSearchForm", "type txtTextToSearch co", "press btnSearch", "wait MFE_MessageBox",
+            string output = RunToEnd(OpenTable(), Steps("press btnSearchPlate", "wait MFE_PlateSearchForm", "type txtTextToSearch co", "press btnSearch", "wait MFE_MessageBox",
                 "press btnConfirm", "type txtTextToSearch xyz", "press btnSearch", "wait MFE_MessageBox", "press btnConfirm", "type txtTextToSearch coca",
                 "press btnSearch", "pick lstSearchResults Coca Cola", "press btnConfirm", "wait MFE_OrdersForm", "press btnConfirm", "wait MFE_TablesMapForm"));
             Assert.Contains("Sono necessari almeno tre / caratteri", output);
@@ -80,7 +72,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void SetMenuAddsTheCourseChosenInEachPool()
         {
-            Run(OpenTable(), Steps("pick lstPlates Menu", "click lstPlates Menu giorno", "wait MFE_PlateMenuForm", "gesture lstPlateMenuComponents Primo Tap",
+            RunToEnd(OpenTable(), Steps("pick lstPlates Menu", "click lstPlates Menu giorno", "wait MFE_PlateMenuForm", "gesture lstPlateMenuComponents Primo Tap",
                 "gesture lstSelectionPool Lasagne Tap region=0", "gesture lstPlateMenuComponents Secondo Tap", "gesture lstSelectionPool Pollo Tap region=0",
                 "press btnConfirm", "wait MFE_OrdersForm", "press btnConfirm", "wait MFE_TablesMapForm"));
             string menu = Line(501, "ID");
@@ -92,7 +84,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void VariationsAreAddedAndRemovedOnTheirPlate()
         {
-            Run(OpenTable(), Steps("pick lstPlates Secondi", "click lstPlates Cotoletta region=1", "wait MFE_PlateVariationsForm", "gesture lstVariations Patatine Tap",
+            RunToEnd(OpenTable(), Steps("pick lstPlates Secondi", "click lstPlates Cotoletta region=1", "wait MFE_PlateVariationsForm", "gesture lstVariations Patatine Tap",
                 "press btnConfirm", "wait MFE_OrdersForm", "click lstPlates Pollo region=1", "wait MFE_PlateVariationsForm", "gesture lstVariations Patatine Tap",
                 "gesture lstVariations Patatine Tap", "press btnConfirm", "wait MFE_OrdersForm", "press btnCategory", "pick lstPlates Primi",
                 "click lstPlates Lasagne region=1", "wait MFE_PlateVariationsForm", "gesture lstVariations Parmigiano Tap", "press btnConfirm",
@@ -107,7 +99,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void MixPlateIsRefusedUntilComplete()
         {
-            string output = Run(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Pizza mista", "click lstPlates Margherita", "press btnConfirm",
+            string output = RunToEnd(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Pizza mista", "click lstPlates Margherita", "press btnConfirm",
                 "wait MFE_MessageBox", "press btnConfirm", "click lstPlates Diavola", "press btnConfirm", "wait MFE_TablesMapForm"));
             Assert.Contains("Ipossibile chiudere la sessione, / ci sono piatti mix non", output);
             string mix = Line(203, "ID");
@@ -118,7 +110,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void AmountChangesByGesturesAndEditorRefusingNegativeValues()
         {
-            string output = Run(OpenTable(), Steps("gesture lstOrders Coperto Tap cell=0 region=1", "gesture lstOrders Coperto Tap cell=0 region=1",
+            string output = RunToEnd(OpenTable(), Steps("gesture lstOrders Coperto Tap cell=0 region=1", "gesture lstOrders Coperto Tap cell=0 region=1",
                 "gesture lstOrders Coperto SlideLeft cell=0 region=1", "gesture lstOrders Coperto DoubleTap cell=0 region=1", "wait MFE_AmountEditorForm",
                 "type txtValue -3", "press btnConfirm", "wait MFE_MessageBox", "press btnConfirm", "print", "press btnCancel", "wait MFE_OrdersForm", "print",
                 "press btnConfirm", "wait MFE_TablesMapForm"));
@@ -129,11 +121,11 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void PriceChangeNeedsTheRight()
         {
-            Run(OpenTable("Luigi", "5678"), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "gesture lstOrders Lasagne Tap cell=1", "print",
+            RunToEnd(OpenTable("Luigi", "5678"), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "gesture lstOrders Lasagne Tap cell=1", "print",
                 "press btnConfirm", "wait MFE_TablesMapForm"));
             Assert.Equal("10.0000", Line(202, "PREZZO"));
             _hotel.ResetTables();
-            Run(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "gesture lstOrders Lasagne Tap cell=1", "wait MFE_PriceEditorForm",
+            RunToEnd(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "gesture lstOrders Lasagne Tap cell=1", "wait MFE_PriceEditorForm",
                 "type txtValue 7.5", "press btnConfirm", "wait MFE_OrdersForm", "press btnConfirm", "wait MFE_TablesMapForm"));
             Assert.Equal("7.5000", Line(202, "PREZZO"));
         }
@@ -141,7 +133,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void DescriptionChangeIsSent()
         {
-            Run(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "gesture lstOrders Lasagne DoubleTap cell=1", "wait MFE_ChangeDescriptionForm",
+            RunToEnd(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "gesture lstOrders Lasagne DoubleTap cell=1", "wait MFE_ChangeDescriptionForm",
                 "type txtDescription Lasagne vegetariane", "press btnConfirm", "wait MFE_OrdersForm", "press btnConfirm", "wait MFE_TablesMapForm"));
             Assert.Equal("Lasagne vegetariane", Line(202, "DESCRIZIONE"));
         }
@@ -149,7 +141,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void SequenceOfALineAndInsertSequence()
         {
-            string output = Run(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "gesture lstOrders Lasagne Tap cell=2 region=1",
+            string output = RunToEnd(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "gesture lstOrders Lasagne Tap cell=2 region=1",
                 "gesture btnInsertSequence Tap", "gesture btnInsertSequence Tap", "print", "press btnConfirm", "wait MFE_TablesMapForm"));
             Assert.Equal("3", Line(202, "SEQ"));
             Assert.Contains("btnInsertSequence: 2", Terminals.Screen(output, "[1001] MFE_OrdersForm"));
@@ -158,7 +150,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void SendNowAndAdvanceKeepTheTableOpen()
         {
-            string output = Run(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "gesture btnCurrentSequence Tap", "wait MFE_MessageBox",
+            string output = RunToEnd(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "gesture btnCurrentSequence Tap", "wait MFE_MessageBox",
                 "press btnConfirm", "wait MFE_OrdersForm"));
             Assert.Contains("Avanzare alla sequenza / successiva?", output);
             Assert.Contains("btnCurrentSequence: S 1", Terminals.Screen(output, "[1001] MFE_OrdersForm"));
@@ -170,7 +162,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void ConfirmSendsTheLinesPrintsTheTicketAndReleasesTheTable()
         {
-            string output = Run(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "press btnConfirm", "wait MFE_TablesMapForm"));
+            string output = RunToEnd(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "press btnConfirm", "wait MFE_TablesMapForm"));
             Assert.Contains("[img7] | T1", Terminals.Screen(output, "[1001] MFE_TablesMapForm"));
             Assert.Null(_hotel.Value("SELECT LOCKEDBY FROM TAVOLI WHERE CODICE = 1"));
             Assert.Equal("10.0000", Line(202, "PREZZO"));
@@ -182,7 +174,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void CancelSendsNothingAndReleasesTheTable()
         {
-            string output = Run(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "press btnCancel", "wait MFE_MessageBox", "press btnConfirm",
+            string output = RunToEnd(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "press btnCancel", "wait MFE_MessageBox", "press btnConfirm",
                 "wait MFE_TablesMapForm"));
             Assert.Contains("Annullare le modifiche e / chiudere il tavolo?", output);
             Assert.Null(_hotel.Value("SELECT LOCKEDBY FROM TAVOLI WHERE CODICE = 1"));
@@ -195,7 +187,7 @@ namespace Garverio.LaserSol.Tests
             _hotel.Execute("UPDATE HS_PARAMETRI SET VALORE = 'SI' WHERE NOME = 'R_CopertoObbligatorio'");
             try
             {
-                string output = Run(TablesMapTests.Login(), Steps("gesture lstTables T1 LongPress region=1", "wait MFE_CoverChargeForm", "type txtValue 0",
+                string output = RunToEnd(TablesMapTests.Login(), Steps("gesture lstTables T1 LongPress region=1", "wait MFE_CoverChargeForm", "type txtValue 0",
                     "press btnConfirm", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_CoverChargeForm", "type txtValue 4", "press btnConfirm",
                     "wait MFE_OrdersForm", "press btnConfirm", "wait MFE_TablesMapForm"));
                 Assert.Contains("L'inserimento dei coperti è / obbligatorio.", output);
@@ -210,7 +202,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void NewSubBillGetsItsOwnLines()
         {
-            string output = Run(OpenTable(), Steps("press btnTableBill", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_BillReferencePopup",
+            string output = RunToEnd(OpenTable(), Steps("press btnTableBill", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_BillReferencePopup",
                 "pick lstBillReferences NUOVO", "wait MFE_ChangeBillRefDescriptionPopup", "type txtDescription Ospite", "press btnConfirm",
                 "wait MFE_CoverChargeForm", "press btnCancel", "wait MFE_OrdersForm", "pick lstPlates Primi", "click lstPlates Lasagne", "press btnConfirm",
                 "wait MFE_TablesMapForm"));
@@ -221,7 +213,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void DoNotPrintLineIsLeftOffTheTicket()
         {
-            Run(TablesMapTests.Login(), Steps("gesture lstTables T1 LongPress region=1", "wait MFE_CoverChargeForm", "press btnCancel", "wait MFE_OrdersForm",
+            RunToEnd(TablesMapTests.Login(), Steps("gesture lstTables T1 LongPress region=1", "wait MFE_CoverChargeForm", "press btnCancel", "wait MFE_OrdersForm",
                 "press btnSettings", "wait MFE_OrderSettingsPopup", "pick lstOrderSettings Mostra icona stampa", "wait MFE_CoverChargeForm",
                 "press btnCancel", "wait MFE_OrdersForm", "pick lstPlates Primi", "click lstPlates Lasagne", "click lstPlates Spaghetti", "pick lstOrders Spaghetti", "press btnConfirm", "wait MFE_TablesMapForm"));
             string ticket = LastTicket();
@@ -232,7 +224,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void HandDrawnNoteReachesTheTicket()
         {
-            string output = Run(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "gesture lstOrders Lasagne SlideLeft cell=1",
+            string output = RunToEnd(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "gesture lstOrders Lasagne SlideLeft cell=1",
                 "wait MFE_FaxMessageForm", "press btnConfirm", "wait MFE_MessageBox", "press btnConfirm", "gesture lstOrders Lasagne SlideLeft cell=1",
                 "wait MFE_FaxMessageForm", "draw faxMsg", "press btnConfirm", "wait MFE_OrdersForm", "press btnConfirm", "wait MFE_TablesMapForm"));
             Assert.Contains("lblMessage: Immagine non valida.", output);
@@ -242,7 +234,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void OrderInfoTotalAndSummaries()
         {
-            string output = Run(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "gesture lstOrders Lasagne Navigate cell=1", "wait MFE_MessageBox",
+            string output = RunToEnd(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne", "gesture lstOrders Lasagne Navigate cell=1", "wait MFE_MessageBox",
                 "press btnConfirm", "press btnFunctions", "wait MFE_OrderFunctionsPopup", "pick lstOrderFunctions Totale conto", "wait MFE_MessageBox", "press btnConfirm",
                 "press btnFunctions", "wait MFE_OrderFunctionsPopup", "pick lstOrderFunctions Riepilogo con prezzi", "wait MFE_BillSummaryForm", "press btnConfirm",
                 "wait MFE_OrdersForm"));
@@ -253,7 +245,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void DisplaySettingsAreSaved()
         {
-            Run(TablesMapTests.Login(), Steps("gesture lstTables T1 LongPress region=1", "wait MFE_CoverChargeForm", "press btnCancel", "wait MFE_OrdersForm",
+            RunToEnd(TablesMapTests.Login(), Steps("gesture lstTables T1 LongPress region=1", "wait MFE_CoverChargeForm", "press btnCancel", "wait MFE_OrdersForm",
                 "press btnSettings", "wait MFE_OrderSettingsPopup", "pick lstOrderSettings Mostra ordini inviati", "wait MFE_CoverChargeForm",
                 "press btnCancel", "wait MFE_OrdersForm", "press btnCancel", "wait MFE_TablesMapForm"));
             Assert.Contains("Sol.1001.LoadSentSequences=True", File.ReadAllText(AppStatic.GetSettingsFilePath()));
@@ -263,7 +255,7 @@ namespace Garverio.LaserSol.Tests
         public void MoveOneSentLineToAnotherTable()
         {
             OLEUtils.DestroyTableOleObject(_hotel.Order(1));
-            string output = Run(TablesMapTests.Login(), Steps("gesture lstTables T1 LongPress region=1", "wait MFE_OrdersForm",
+            string output = RunToEnd(TablesMapTests.Login(), Steps("gesture lstTables T1 LongPress region=1", "wait MFE_OrdersForm",
                 "pick lstOrders Spaghetti", "press btnFunctions", "wait MFE_OrderFunctionsPopup", "pick lstOrderFunctions Sposta piatto", "wait MFE_TableSelectForm",
                 "gesture lstTables T6 Tap", "press btnOK", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_OrdersForm", "press btnCancel", "wait MFE_TablesMapForm"));
             Assert.Contains("Spostato il piatto", output);

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Garverio.OLE.HotelAutomationWrap;
 using Xunit;
+using static Garverio.LaserSol.Tests.Terminals;
 
 namespace Garverio.LaserSol.Tests
 {
@@ -22,21 +23,12 @@ namespace Garverio.LaserSol.Tests
             return new[] { "on " + serial, "wait MFE_LoginForm", "pick lstUsers " + waiter, "type txtPassword " + password, "press btnConfirm", "wait MFE_TablesMapForm" };
         }
 
-        private static string Run(params string[][] parts)
-        {
-            string output = Terminals.Run(parts.SelectMany(p => p).ToArray());
-            Terminals.Ended(output);
-            return output;
-        }
-
-        private static string[] Steps(params string[] steps) => steps;
-
         private string Table(int code, string column) => _hotel.Value("SELECT " + column + " FROM TAVOLI WHERE CODICE = " + code);
 
         [Fact]
         public void LoginRefusesNoWaiterAndAWrongPasswordThenShowsTheMap()
         {
-            string output = Run(Steps("on 1001", "wait MFE_LoginForm", "press btnConfirm", "wait MFE_MessageBox"),
+            string output = RunToEnd(Steps("on 1001", "wait MFE_LoginForm", "press btnConfirm", "wait MFE_MessageBox"),
                 Steps("press btnConfirm", "pick lstUsers Mario", "type txtPassword 12345", "press btnConfirm", "wait MFE_MessageBox"),
                 Steps("press btnConfirm"), Login());
             Assert.Contains("lblMessage: Selezionare un cameriere.", output);
@@ -47,7 +39,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void LoginOptionsChangeThemeAndKeyboardAndSyncTheLists()
         {
-            string output = Run(Steps("on 1001", "wait MFE_LoginForm", "press btnChangeTheme", "press btnKeyBoardLayout", "press btnForceDataSynch",
+            string output = RunToEnd(Steps("on 1001", "wait MFE_LoginForm", "press btnChangeTheme", "press btnKeyBoardLayout", "press btnForceDataSynch",
                 "wait MFE_MessageBox", "press btnConfirm", "wait MFE_LoginForm"));
             string settings = File.ReadAllText(AppStatic.GetSettingsFilePath());
             Assert.Contains("Sol.1001.Theme=lasersol_light", settings);
@@ -59,7 +51,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void LogoutAsksAndReturnsToTheLogin()
         {
-            string output = Run(Login(), Steps("press btnLogout", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_LoginForm"));
+            string output = RunToEnd(Login(), Steps("press btnLogout", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_LoginForm"));
             Assert.Contains("lblMessage: Effettuare il Logout?", output);
             Assert.True(output.LastIndexOf("[1001] MFE_LoginForm") > output.IndexOf("> press btnLogout"));
         }
@@ -69,7 +61,7 @@ namespace Garverio.LaserSol.Tests
         {
             OLEUtils.DestroyTableOleObject(_hotel.Order(2));
             _hotel.Ha.LinkTables(2, 4);
-            string output = Run(Login(), Steps("print", "press btnZone", "print", "press btnZone", "press btnColumns", "press btnRefresh", "print"));
+            string output = RunToEnd(Login(), Steps("print", "press btnZone", "print", "press btnZone", "press btnColumns", "press btnRefresh", "print"));
             string map = Terminals.Screen(output, "[1001] MFE_TablesMapForm");
             Assert.Contains("- [img7] | T2", map);
             Assert.Contains("- [img7] | T4 >> T2", map);
@@ -83,7 +75,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void PriceListChosenOnTheMapIsTheListOfTheNextTable()
         {
-            string output = Run(Login(), Steps("press btnPriceList", "wait MFE_SelectPriceListPopup", "pick lstPriceList Listino Terrazza", "wait MFE_TablesMapForm",
+            string output = RunToEnd(Login(), Steps("press btnPriceList", "wait MFE_SelectPriceListPopup", "pick lstPriceList Listino Terrazza", "wait MFE_TablesMapForm",
                 "gesture lstTables T1 LongPress region=1", "wait MFE_CoverChargeForm"));
             Assert.Contains("btnPriceList: L 2", Terminals.Screen(output, "[1001] MFE_TablesMapForm"));
             Assert.Equal("2", Table(1, "LCORRENTE"));
@@ -93,7 +85,7 @@ namespace Garverio.LaserSol.Tests
         public void DoubleTapShowsTheBillTotal()
         {
             OLEUtils.DestroyTableOleObject(_hotel.Order(1));
-            string output = Run(Login(), Steps("gesture lstTables T1 DoubleTap", "wait MFE_MessageBox"));
+            string output = RunToEnd(Login(), Steps("gesture lstTables T1 DoubleTap", "wait MFE_MessageBox"));
             // 2 x 8.00 spaghetti, 2 x 1.00 parmigiano, 1 x 2.00 water.
             Assert.Contains("Totale conto: ¤20.00", Terminals.Screen(output, "[1001] MFE_MessageBox"));
         }
@@ -102,7 +94,7 @@ namespace Garverio.LaserSol.Tests
         public void OpenTableLocksItForTheWaiterAndRefusesAnother()
         {
             OLEUtils.DestroyTableOleObject(_hotel.Order(1));
-            string output = Run(Login(), Steps("gesture lstTables T1 LongPress region=1", "wait MFE_OrdersForm"),
+            string output = RunToEnd(Login(), Steps("gesture lstTables T1 LongPress region=1", "wait MFE_OrdersForm"),
                 Login("Luigi", "5678", 1002), Steps("gesture lstTables T1 LongPress region=1", "wait MFE_MessageBox"));
             Assert.Equal("Mario", Table(1, "LOCKEDBY"));
             Assert.Equal("1", Table(1, "CCORRENTE"));
@@ -114,7 +106,7 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void SearchOpensTheTableNamedAndRefusesEmptyOrUnknownNames()
         {
-            string output = Run(Login(), Steps("press btnSearch", "wait MFE_TableSearchPopup", "press btnSearch", "wait MFE_MessageBox", "press btnConfirm",
+            string output = RunToEnd(Login(), Steps("press btnSearch", "wait MFE_TableSearchPopup", "press btnSearch", "wait MFE_MessageBox", "press btnConfirm",
                 "type txtBoxTable T99", "press btnSearch", "wait MFE_MessageBox", "press btnConfirm", "type txtBoxTable t8", "press btnSearch", "wait MFE_CoverChargeForm"));
             Assert.Contains("lblMessage: Inserire descrizione tavolo", output);
             Assert.Contains("lblMessage: Tavolo non trovato.", output);
@@ -125,10 +117,10 @@ namespace Garverio.LaserSol.Tests
         public void FreeTableNeedsTheRight()
         {
             OLEUtils.DestroyTableOleObject(_hotel.Order(3));
-            string output = Run(Login("Luigi", "5678", 1002), Steps("gesture lstTables T3 SlideRight", "wait MFE_MessageBox", "press btnConfirm"));
+            string output = RunToEnd(Login("Luigi", "5678", 1002), Steps("gesture lstTables T3 SlideRight", "wait MFE_MessageBox", "press btnConfirm"));
             Assert.Contains("Utente non abilitato a liberare / un tavolo.", output);
             Assert.NotNull(Table(3, "ORAOCCUPAZ"));
-            output = Run(Login(), Steps("gesture lstTables T3 SlideRight", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_TablesMapForm", "print"));
+            output = RunToEnd(Login(), Steps("gesture lstTables T3 SlideRight", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_TablesMapForm", "print"));
             Assert.Contains("Liberare il tavolo selezionato?", output);
             Assert.Contains("[img8] | T3", Terminals.Screen(output, "[1001] MFE_TablesMapForm"));
             Assert.Null(Table(3, "ORAOCCUPAZ"));
@@ -140,7 +132,7 @@ namespace Garverio.LaserSol.Tests
         {
             OLEUtils.DestroyTableOleObject(_hotel.Order(1));
             OLEUtils.DestroyTableOleObject(_hotel.Order(5, "Ospite"));
-            string output = Run(Login(), Steps("gesture lstTables T2 SlideUp", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_TablesMapForm",
+            string output = RunToEnd(Login(), Steps("gesture lstTables T2 SlideUp", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_TablesMapForm",
                 "gesture lstTables T1 SlideUp", "wait MFE_TableSelectForm", "gesture lstTables T5 Tap", "press btnOK", "wait MFE_BillReferencePopup",
                 "pick lstBillReferences Ospite", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_TablesMapForm"));
             Assert.Contains("lblMessage: Impossibile spostare un tavolo / libero.", output);
@@ -153,13 +145,13 @@ namespace Garverio.LaserSol.Tests
         public void LinkAnEmptyTableThenUnlinkIt()
         {
             OLEUtils.DestroyTableOleObject(_hotel.Order(1));
-            string output = Run(Login(), Steps("gesture lstTables T1 SlideDown", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_TablesMapForm",
+            string output = RunToEnd(Login(), Steps("gesture lstTables T1 SlideDown", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_TablesMapForm",
                 "gesture lstTables T6 SlideDown", "wait MFE_TableSelectForm", "gesture lstTables T1 Tap", "press btnOK", "wait MFE_BillReferencePopup",
                 "pick lstBillReferences PRINCIPALE", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_TablesMapForm"));
             Assert.Contains("Solo un tavolo vuoto e non già", output);
             Assert.Contains("[img7] | T6 >> T1", Terminals.Screen(output, "[1001] MFE_TablesMapForm"));
             Assert.Equal("1", Table(6, "TAVPRINC"));
-            output = Run(Login(), Steps("gesture lstTables T6 SlideLeft", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_MessageBox", "press btnConfirm",
+            output = RunToEnd(Login(), Steps("gesture lstTables T6 SlideLeft", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_MessageBox", "press btnConfirm",
                 "wait MFE_TablesMapForm"));
             Assert.Contains("lblMessage: Separato tavolo T6", output);
             Assert.Null(Table(6, "TAVPRINC"));

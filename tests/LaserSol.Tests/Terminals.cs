@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -71,6 +72,16 @@ namespace Garverio.LaserSol.Tests
                 }
             }
         }
+
+        /// <summary>Plays the parts of a script one after the other; the script must reach its end.</summary>
+        public static string RunToEnd(params string[][] parts)
+        {
+            string output = Run(parts.SelectMany(p => p).ToArray());
+            Ended(output);
+            return output;
+        }
+
+        public static string[] Steps(params string[] steps) => steps;
 
         /// <summary>The last screen printed for that form.</summary>
         public static string Screen(string output, string terminalAndForm)

@@ -19,11 +19,6 @@ namespace Garverio.IO
             _path = path;
         }
 
-        public string Path
-        {
-            get { return _path; }
-        }
-
         private Dictionary<string, string> Load()
         {
             var values = new Dictionary<string, string>();

@@ -20,9 +20,9 @@ namespace Garverio.Utils
 
         public event Action<string> LineAdded;
 
-        public bool Enabled { get; set; }
+        public bool Enabled { get; }
 
-        public bool WriteToConsole { get; set; }
+        public bool WriteToConsole { get; }
 
         /// <summary>The log file; empty for no file.</summary>
         public string FilePath { get; set; }
