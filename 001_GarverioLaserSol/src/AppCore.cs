@@ -1141,8 +1141,10 @@ namespace Garverio.LaserSol
 				if (type == PrintDocumentType.PrecontoBT || type == PrintDocumentType.ProformaBT || type == PrintDocumentType.ScontrinoAndPrecontoBT)
 				{
 					// Exceptions thrown on this thread are not caught by the surrounding try; belt
-					// printer results come back through BeltPrintComplete.
-					new System.Threading.Thread(() => { PrintBillOnBeltPrinter(orders, type); }).Start();
+					// printer results come back through BeltPrintComplete. The thread gets its own
+					// copy, since PrintBillOnHost changes the orders in place.
+					var beltOrders = OrderCloning.CloneOrders(orders);
+					new System.Threading.Thread(() => { PrintBillOnBeltPrinter(beltOrders, type); }).Start();
 				}
 
 				PrintBillOnHost(orders, type, cardInfo, ecrHostDestid);
@@ -1305,7 +1307,7 @@ namespace Garverio.LaserSol
 		}
 
 		/// <summary>
-		/// Sends to an office destination with this terminal's serial as sender. Failures are
+		/// Sends to a printer destination (tdStampante) with this terminal's serial as sender. Failures are
 		/// logged and shown, never rethrown.
 		/// </summary>
 		internal void SendFax(string faxBitString, Destination destination)

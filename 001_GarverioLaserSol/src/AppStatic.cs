@@ -426,7 +426,7 @@ namespace Garverio.LaserSol
 
         /// <summary>
         /// Any failure to look up the id, such as an index outside the image table, falls back to
-        /// the PlateSold image. If that image is also missing, the second lookup throws out of the
+        /// the Plate image. If that image is also missing, the second lookup throws out of the
         /// catch block.
         /// </summary>
         public static ORDERMAN.OmanDRV.Hermes.Resources.Image GetImage(IHermesDevice device, int idRes)

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Garverio.LaserSol.Properties;
 using Garverio.OLE.HotelAutomationWrap;
@@ -57,13 +58,19 @@ namespace Garverio.LaserSol
             MainMenuStrip = _menu;
             try
             {
-                AppStatic.LogManager.LineAdded += OnLogLineAdded;
+                AttachLog();
             }
             catch (TypeInitializationException ex)
             {
                 MessageBox.Show((ex.InnerException ?? ex).Message, AppDefinitions.APPNAME);
                 Environment.Exit(1);
             }
+            Start();
+        }
+
+        /// <summary>Joins the Hotel server and the Orderman network, once AppStatic is up.</summary>
+        private void Start()
+        {
             AppStatic.SetAppLanguage(AppStatic.SettingsFile.GetValue("Language", AppDefinitions.DEF_LANGUAGE));
             SetMenuTexts();
             Text = AppDefinitions.APPNAME + " - " + string.Format(ResourcesData.INFO_PROGRAM_VERSION, AppStatic.GetProgramVersion())
@@ -78,6 +85,16 @@ namespace Garverio.LaserSol
             _omanFrontEnd.AfterDisconnect += (s, e) => AppStatic.LogManager.Add(ResourcesData.INFO_OMAN_DISCONNECTED);
             _omanFrontEnd.OnErrorProvided += (s, e) => AppStatic.LogManager.Add(ResourcesData.OMAN_ERROR, e);
             _omanFrontEnd.AfterHermesDevicePowerOn += (s, e) => AppStatic.LogManager.Add(ResourcesData.INFO_TERMINAL_CONNECTED, AppStatic.BuildDeviceDesc(e.Device));
+        }
+
+        /// <summary>
+        /// First use of AppStatic, in a method of its own: Mono runs a type initializer when the
+        /// method that uses the type is compiled, so the constructor's catch can report its error.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void AttachLog()
+        {
+            AppStatic.LogManager.LineAdded += OnLogLineAdded;
         }
 
         private void SetMenuTexts()

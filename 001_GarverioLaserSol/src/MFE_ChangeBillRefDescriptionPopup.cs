@@ -141,6 +141,10 @@ namespace Garverio.LaserSol {
                 AppCore.Table.CurrentBillRef = refDesc;
                 AppCore.ShowOrdersForm(this, AppCore.Table);
             }
+            else
+            {
+                RegisterEventHandlers();
+            }
         }
 
         /// <summary>

@@ -229,9 +229,9 @@ namespace Garverio.LaserSol {
                     retstring[m++] = b;
                 }
             }
-            // The bytes are turned into a string with the system default code page, so the
+            // The bytes are turned into a string with the Windows-1252 code page, so the
             // receiver must decode it with the same one.
-            return Encoding.Default.GetString(retstring);
+            return Encoding.GetEncoding(1252).GetString(retstring);
         }
 
         protected override string GetResourceFormName() {

@@ -391,8 +391,9 @@ namespace Garverio.LaserSol
                         if (_topay > 0)
                         {
                             // Each kept order's Amount is replaced by its to-pay quantity. A
-                            // weight-sold row paid as 1 therefore gets Amount 1 here.
-                            _orders[i].Amount = _topay;
+                            // weight-sold row, paid as 1, keeps its weighed amount.
+                            if (!_orders[i].Plate.IsWeigthSold())
+                                _orders[i].Amount = _topay;
                         }
                         else
                         {

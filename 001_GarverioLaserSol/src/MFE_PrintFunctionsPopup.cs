@@ -205,6 +205,7 @@ namespace Garverio.LaserSol
         {
             // se si vuole stampare su bluetooth ma la stampante non è connessa
             if (type == PrintDocumentType.PrecontoBT
+                || type == PrintDocumentType.ProformaBT
                 || type == PrintDocumentType.ScontrinoAndPrecontoBT)
             {
                 if (AppCore.BeltPrinter == null || !AppCore.BeltPrinter.BeltPrinterConnected)

@@ -215,8 +215,8 @@ namespace Garverio.LaserSol
             else
             {
                 AppCore.ShowMessageBox("Nessun tavolo selezionato.", CustomMessageBoxType.Warning, CustomMessageBoxButtons.Ok);
+                AppCore.ShowTablesMapForm(this);
             }
-            AppCore.ShowTablesMapForm(this);
         }
 
         private void LinkTables()
@@ -231,6 +231,7 @@ namespace Garverio.LaserSol
                     {
                         AppCore.ShowTableSelectForm(PreviousForm, _table, TableSelectType.LinkTable);
                         Hide();
+                        return;
                     }
                     else
                     {

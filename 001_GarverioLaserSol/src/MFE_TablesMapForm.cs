@@ -602,7 +602,7 @@ namespace Garverio.LaserSol
 
         /// <summary>
         /// Brings the visible zone list in line with the server's tables: updates the icon and
-        /// description of known rows and removes rows no longer present. For example, rows 1, 2, 3
+        /// description of known rows, adds rows for new tables and removes rows no longer present. For example, rows 1, 2, 3
         /// against server tables 1 and 3 leave rows 1 and 3.
         /// </summary>
         private void RefreshCurrentList()
@@ -634,6 +634,7 @@ namespace Garverio.LaserSol
                     li.Cells[0].Value = Device.Resources.Images[AppStatic.GetTableImage(item.Empty)];
                     li.Cells[1].Value = AppCore.GetTableDescription(item);
                     li.Tag = item;
+                    _currentList.Group.Add(li);
                 }
             }
             // Rows to drop are collected first and removed after the loop, because Group is being

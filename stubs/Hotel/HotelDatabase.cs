@@ -42,6 +42,7 @@ namespace Hotel
             if (database != null)
                 builder.Database = database;
             builder.CharacterSet = "utf8mb4";
+            builder.NoBackslashEscapes = true;
             var connection = new MySqlConnection(builder.ConnectionString);
             connection.Open();
             return connection;

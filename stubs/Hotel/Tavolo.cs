@@ -102,19 +102,36 @@ namespace Hotel
         }
 
         /// <summary>
+        /// Prices a mix plate from its parts by PIATTI.MODPIATTIMIX: 1 the sum of each part's price
+        /// by its quantity, 2 the highest part price; 3 (fixed price) keeps its own list price.
+        /// </summary>
+        private void PriceMix(int id, int mode)
+        {
+            decimal price = 0;
+            foreach (object[] part in HotelDatabase.Query(Company, "SELECT PIATTO, QUANT FROM MOVTAV WHERE IDPIATTOMIX = @p0", id).Rows)
+            {
+                decimal partPrice = ListinoPrice(Convert.ToInt32(part[0]), 0, false);
+                price = mode == 1 ? price + partPrice * Convert.ToDecimal(part[1]) : Math.Max(price, partPrice);
+            }
+            HotelDatabase.Execute(Company, "UPDATE MOVTAV SET PREZZO = @p0 WHERE ID = @p1", Math.Round(price, 2), id);
+        }
+
+        /// <summary>
         /// Writes the lines given since the last call. The owner of a line comes from the order of
         /// the calls: a variation belongs to the line before it, a course (idPoolMenu) to the last
-        /// menu, a mix part to the last main line. Prints one kitchen ticket of the lines that print.
+        /// menu, a mix part to the last main line. Prints one kitchen ticket of the lines that print;
+        /// a table left with no lines is freed.
         /// </summary>
         public void Conferma()
         {
             RequireOpen();
             int lastLine = 0, lastMain = 0, lastMenu = 0;
             decimal lastLinePrice = 0;
+            var mixes = new Dictionary<int, int>();
             var ticket = new StringBuilder();
             foreach (PendingLine line in _pending)
             {
-                var plate = HotelDatabase.Query(Company, "SELECT VARIAZIONE, MENU, UNMIS, USAPERCENTUALE FROM PIATTI WHERE CODICE = @p0", line.Piatto);
+                var plate = HotelDatabase.Query(Company, "SELECT VARIAZIONE, MENU, UNMIS, USAPERCENTUALE, MODPIATTIMIX FROM PIATTI WHERE CODICE = @p0", line.Piatto);
                 bool isVariation = plate.Rows.Count > 0 && Convert.ToString(plate.Rows[0][0]) == "S";
                 bool isMenu = plate.Rows.Count > 0 && Convert.ToString(plate.Rows[0][1]) == "S";
                 bool isPart = !isVariation && (line.IdPoolMenu > 0 || line.IsCompPMix);
@@ -133,6 +150,9 @@ namespace Hotel
                         !isVariation && line.IsCompPMix && line.IdPoolMenu == 0 ? lastMain : 0,
                         plate.Rows.Count > 0 ? plate.Rows[0][2] : null, line.RifConto, (int)line.TipoStampa, line.Card);
                     quant = line.Quant;
+                    int mixMode = plate.Rows.Count > 0 ? Convert.ToInt32(plate.Rows[0][4] ?? 0) : 0;
+                    if (line.Prezzo == ListPrice && (mixMode == 1 || mixMode == 2))
+                        mixes[id] = mixMode;
                 }
                 else
                 {
@@ -169,6 +189,8 @@ namespace Hotel
                 }
             }
             _pending.Clear();
+            foreach (var mix in mixes)
+                PriceMix(mix.Key, mix.Value);
             if (Cameriere > 0)
                 HotelDatabase.Execute(Company, "UPDATE TAVOLI SET CCORRENTE = @p0 WHERE CODICE = @p1", Cameriere, codice);
             if (Convert.ToInt32(HotelDatabase.Scalar(Company, "SELECT COUNT(*) FROM MOVTAV WHERE TAVOLO = @p0", codice)) > 0)
@@ -176,6 +198,8 @@ namespace Hotel
                 HotelDatabase.Execute(Company, "UPDATE TAVOLI SET ORAOCCUPAZ = @p0, LCORRENTE = COALESCE(LCORRENTE, @p1) WHERE CODICE = @p2 AND (ORAOCCUPAZ IS NULL OR ORAOCCUPAZ = '')",
                     DateTime.Now.ToString("HH:mm:ss", CultureInfo.InvariantCulture), Listino, codice);
             }
+            else
+                Release(codice);
             if (AvanzaSeq)
                 HotelDatabase.Execute(Company, "UPDATE TAVOLI SET AVANZSEQ = AVANZSEQ + 1 WHERE CODICE = @p0", codice);
             if (ticket.Length > 0)

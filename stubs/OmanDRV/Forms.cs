@@ -187,10 +187,7 @@ namespace ORDERMAN.OmanDRV.Hermes.Forms
                 OnLoad();
             }
             if (_visible)
-            {
-                Terminal.ToFront(this);
                 return;
-            }
             _visible = true;
             Terminal.ToFront(this);
             Shown?.Invoke(this, EventArgs.Empty);

@@ -40,8 +40,8 @@ namespace ORDERMAN.OmanDRV
         public bool Open(OMConfig config)
         {
             Hermes = new HermesNetwork();
-            Connected?.Invoke(this, EventArgs.Empty);
-            _script = TerminalScript.Start(Hermes, message => ErrorProvider?.Invoke(this, new ErrorProviderEventArgs(message)));
+            _script = TerminalScript.Start(Hermes, message => ErrorProvider?.Invoke(this, new ErrorProviderEventArgs(message)),
+                () => Connected?.Invoke(this, EventArgs.Empty));
             return true;
         }
 

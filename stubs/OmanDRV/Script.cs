@@ -45,20 +45,24 @@ namespace ORDERMAN.OmanDRV
             _timeout = int.TryParse(Environment.GetEnvironmentVariable("OMANDRV_TIMEOUT"), out timeout) ? timeout : 10000;
         }
 
-        /// <summary>Plays the script of OMANDRV_SCRIPT, if any, for the network.</summary>
+        /// <summary>
+        /// Plays the script of OMANDRV_SCRIPT, if any, for the network. A base station connects
+        /// after Open has returned, so its events come from the background, a moment later, once
+        /// the caller has attached its handlers.
+        /// </summary>
         internal static TerminalScript Start(HermesNetwork network, Action<string> error, Action connected = null)
         {
-            connected?.Invoke();
             string path = Environment.GetEnvironmentVariable("OMANDRV_SCRIPT");
-            if (string.IsNullOrEmpty(path))
-                return null;
-            if (!File.Exists(path))
+            var script = string.IsNullOrEmpty(path) || !File.Exists(path) ? null : new TerminalScript(network, File.ReadAllLines(path));
+            new Thread(() =>
             {
-                error("Script " + path + " not found");
-                return null;
-            }
-            var script = new TerminalScript(network, File.ReadAllLines(path));
-            new Thread(script.Run) { IsBackground = true, Name = "OmanDRV script" }.Start();
+                Thread.Sleep(500);
+                connected?.Invoke();
+                if (script != null)
+                    script.Run();
+                else if (!string.IsNullOrEmpty(path))
+                    error("Script " + path + " not found");
+            }) { IsBackground = true, Name = "OmanDRV script" }.Start();
             return script;
         }
 

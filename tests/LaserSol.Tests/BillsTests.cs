@@ -83,11 +83,15 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void SplitBillPrintsThePartToPayAndTheRestStays()
         {
-            Terminals.RunToEnd(Order(), new[] { "press btnConfirm", "wait MFE_TablesMapForm", "gesture lstTables T5 LongPress region=1", "wait MFE_OrdersForm",
+            Terminals.RunToEnd(Order(), new[] { "press btnCategory", "pick lstPlates Secondi", "click lstPlates Fiorentina", "wait MFE_AmountEditorForm",
+                "type txtValue 0.5", "press btnConfirm", "wait MFE_OrdersForm", "press btnConfirm", "wait MFE_TablesMapForm",
+                "gesture lstTables T5 LongPress region=1", "wait MFE_OrdersForm",
                 "press btnFunctions", "wait MFE_OrderFunctionsPopup", "pick lstOrderFunctions Dividi conto", "wait MFE_OrdersSplitForm",
-                "gesture lstOrders Coperto Tap cell=2", "press btnPrint", "wait MFE_PrintFunctionsPopup", "pick lstDocumentTypes Ricevuta", "wait MFE_OrdersSplitForm" });
+                "gesture lstOrders Coperto Tap cell=2", "gesture lstOrders fiorentina Tap cell=2", "press btnPrint", "wait MFE_PrintFunctionsPopup",
+                "pick lstDocumentTypes Ricevuta", "wait MFE_OrdersSplitForm" });
             string receipt = Document("tdRicevuta");
             Assert.Contains("1 x Coperto 2.00", receipt);
+            Assert.Contains("0.5 x Bistecca alla fiorentina 45.00 = 22.50", receipt);
             Assert.DoesNotContain("Lasagne", receipt);
             Assert.Equal("1.000", _hotel.Value("SELECT QUANT FROM MOVTAV WHERE TAVOLO = 5 AND PIATTO = 901"));
             Assert.NotNull(_hotel.Value("SELECT ID FROM MOVTAV WHERE TAVOLO = 5 AND PIATTO = 202"));
@@ -105,7 +109,7 @@ namespace Garverio.LaserSol.Tests
             Assert.Equal((registered + 1).ToString(), _hotel.Value("SELECT COUNT(*) AS N FROM HS_DOCUMENTI WHERE TAVOLO = 5"));
 
             _hotel.ResetTables();
-            output = Terminals.RunToEnd(Order(), Print("Preconto BT"), new[] { "wait MFE_MessageBox" });
+            output = Terminals.RunToEnd(Order(), Print("Proforma BT"), new[] { "wait MFE_MessageBox" });
             Assert.Contains("Stampante Bluetooth non / configurata o non connessa.", output);
         }
 
@@ -115,9 +119,8 @@ namespace Garverio.LaserSol.Tests
             string output = Terminals.RunToEnd(Order(options: "beltprinter"), Print("Proforma BT"), new[] { "sleep 600", "wait MFE_TablesMapForm",
                 "gesture lstTables T5 LongPress region=1", "wait MFE_CoverChargeForm", "type txtValue 1", "press btnConfirm", "wait MFE_OrdersForm",
                 "pick lstPlates Primi", "click lstPlates Spaghetti" }, Print("Scontrino + Preconto BT"), new[] { "sleep 600", "wait MFE_TablesMapForm" });
-            // The slip's total is read while the host part closes the bill on another thread, so
-            // only that a slip was printed for each document is certain.
             Assert.Equal(2, output.Split(new[] { "[1001] END BELTPRINTER" }, System.StringSplitOptions.None).Length - 1);
+            Assert.Contains("TOTALE: ¤15.40", output.Substring(output.IndexOf("[1001] BELTPRINTER" + System.Environment.NewLine)));
             Assert.Contains("Registrazione Proforma per il tavolo 5.", output);
             Assert.Contains("TOTALE 11.00", Document("tdCassaElettronica"));
         }

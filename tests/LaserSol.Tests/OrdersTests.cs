@@ -105,6 +105,7 @@ namespace Garverio.LaserSol.Tests
             string mix = Line(203, "ID");
             Assert.Equal(mix, Line(204, "IDPIATTOMIX"));
             Assert.Equal("0.500", Line(205, "QUANT"));
+            Assert.Equal("6.5000", Line(203, "PREZZO"));
         }
 
         [Fact]
@@ -178,6 +179,7 @@ namespace Garverio.LaserSol.Tests
                 "wait MFE_TablesMapForm"));
             Assert.Contains("Annullare le modifiche e / chiudere il tavolo?", output);
             Assert.Null(_hotel.Value("SELECT LOCKEDBY FROM TAVOLI WHERE CODICE = 1"));
+            Assert.Null(_hotel.Value("SELECT ORAOCCUPAZ FROM TAVOLI WHERE CODICE = 1"));
             Assert.Equal("0", _hotel.Value("SELECT COUNT(*) AS N FROM MOVTAV WHERE TAVOLO = 1"));
         }
 
@@ -203,11 +205,12 @@ namespace Garverio.LaserSol.Tests
         public void NewSubBillGetsItsOwnLines()
         {
             string output = RunToEnd(OpenTable(), Steps("press btnTableBill", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_BillReferencePopup",
-                "pick lstBillReferences NUOVO", "wait MFE_ChangeBillRefDescriptionPopup", "type txtDescription Ospite", "press btnConfirm",
+                "pick lstBillReferences NUOVO", "wait MFE_ChangeBillRefDescriptionPopup", "type txtDescription PRINCIPALE", "press btnConfirm",
+                "wait MFE_ChangeBillRefDescriptionPopup", "type txtDescription Os\\pi", "press btnConfirm",
                 "wait MFE_CoverChargeForm", "press btnCancel", "wait MFE_OrdersForm", "pick lstPlates Primi", "click lstPlates Lasagne", "press btnConfirm",
                 "wait MFE_TablesMapForm"));
-            Assert.Contains("btnTableBill: TAV T1 - Ospite", output);
-            Assert.Equal("Ospite", Line(202, "IDCONTOSEP"));
+            Assert.Contains("btnTableBill: TAV T1 - Os\\pi", output);
+            Assert.Equal("Os\\pi", Line(202, "IDCONTOSEP"));
         }
 
         [Fact]
@@ -229,6 +232,9 @@ namespace Garverio.LaserSol.Tests
                 "wait MFE_FaxMessageForm", "draw faxMsg", "press btnConfirm", "wait MFE_OrdersForm", "press btnConfirm", "wait MFE_TablesMapForm"));
             Assert.Contains("lblMessage: Immagine non valida.", output);
             Assert.Contains("Lasagne alla bolognese (seq. 2) [nota disegnata]", LastTicket());
+            string drawing = Line(202, "IMGDATA");
+            Assert.Equal(856, drawing.Length);
+            Assert.DoesNotContain('\uFFFD', drawing);
         }
 
         [Fact]

@@ -120,11 +120,28 @@ namespace Garverio.LaserSol.Tests
             string output = RunToEnd(Login("Luigi", "5678", 1002), Steps("gesture lstTables T3 SlideRight", "wait MFE_MessageBox", "press btnConfirm"));
             Assert.Contains("Utente non abilitato a liberare / un tavolo.", output);
             Assert.NotNull(Table(3, "ORAOCCUPAZ"));
-            output = RunToEnd(Login(), Steps("gesture lstTables T3 SlideRight", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_TablesMapForm", "print"));
+            output = RunToEnd(Login(), Steps("gesture lstTables T3 SlideRight", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_MessageBox", "press btnConfirm",
+                "wait MFE_TablesMapForm", "print"));
             Assert.Contains("Liberare il tavolo selezionato?", output);
+            Assert.Contains("lblMessage: Liberato tavolo T3", output);
             Assert.Contains("[img8] | T3", Terminals.Screen(output, "[1001] MFE_TablesMapForm"));
             Assert.Null(Table(3, "ORAOCCUPAZ"));
             Assert.Equal("0", _hotel.Value("SELECT COUNT(*) AS N FROM MOVTAV WHERE TAVOLO = 3"));
+        }
+
+        [Fact]
+        public void TableFunctionsFreeAndMoveTheMarkedTable()
+        {
+            OLEUtils.DestroyTableOleObject(_hotel.Order(3));
+            OLEUtils.DestroyTableOleObject(_hotel.Order(1));
+            string output = RunToEnd(Login(), Steps("gesture lstTables T3 LongPress", "press btnTableFunctions", "wait MFE_TableFunctionsPopup",
+                "pick lstTableFunctions Libera tavolo", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_TablesMapForm",
+                "gesture lstTables T1 LongPress", "press btnTableFunctions", "wait MFE_TableFunctionsPopup", "pick lstTableFunctions Sposta tavolo",
+                "wait MFE_TableSelectForm", "gesture lstTables T4 Tap", "press btnOK", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_TablesMapForm"));
+            Assert.Contains("lblMessage: Liberato tavolo T3", output);
+            Assert.Null(Table(3, "ORAOCCUPAZ"));
+            Assert.Contains("lblMessage: Spostato il conto del tavolo T1 / al tavolo T4", output);
+            Assert.Null(Table(1, "ORAOCCUPAZ"));
         }
 
         [Fact]
