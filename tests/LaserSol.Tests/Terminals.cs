@@ -56,6 +56,7 @@ namespace Garverio.LaserSol.Tests
                 var frontEnd = new OmanFrontEnd(settings.GetValue("ComPort", AppDefinitions.DEF_COMPORT), AppStatic.GetResourcesDir(),
                     settings.GetValue("EnableEthernet", false), settings.GetValue("EnableRadio", true), settings.GetValue("BridgeMode", false),
                     settings.GetValue("EnableOmb4", false));
+                frontEnd.AfterConnect += (s, e) => AppStatic.LogManager.Add(Properties.ResourcesData.INFO_OMAN_CONNECTED);
                 try
                 {
                     DateTime end = DateTime.Now.AddSeconds(60);
@@ -113,6 +114,7 @@ namespace Garverio.LaserSol.Tests
                 "on 1002 firmware=1.10", "wait MFE_FirmwareTooOldForm",
                 "on 1001 firmware=1.20", "wait MFE_LoginForm");
             Terminals.Ended(output);
+            Assert.Contains("Rete Orderman connessa.", output);
             Assert.Contains("Palmare 1555 non registrato!", Terminals.Screen(output, "[1555] MFE_DeviceNotRegistered"));
             Assert.Contains("Versione rilevata:  / 1.10", Terminals.Screen(output, "[1002] MFE_FirmwareTooOldForm"));
             Assert.True(output.IndexOf("[1001] MFE_SynchResourcesForm") < output.IndexOf("[1001] MFE_SynchDataForm"));
