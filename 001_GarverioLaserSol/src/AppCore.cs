@@ -1307,8 +1307,8 @@ namespace Garverio.LaserSol
 		}
 
 		/// <summary>
-		/// Sends to a printer destination (tdStampante) with this terminal's serial as sender. Failures are
-		/// logged and shown, never rethrown.
+		/// Sends to a printer destination (tdStampante) with this terminal's serial as sender.
+		/// Failures are logged and shown, never rethrown.
 		/// </summary>
 		internal void SendFax(string faxBitString, Destination destination)
 		{

@@ -602,8 +602,8 @@ namespace Garverio.LaserSol
 
         /// <summary>
         /// Brings the visible zone list in line with the server's tables: updates the icon and
-        /// description of known rows, adds rows for new tables and removes rows no longer present. For example, rows 1, 2, 3
-        /// against server tables 1 and 3 leave rows 1 and 3.
+        /// description of known rows, adds rows for new tables and removes rows no longer present.
+        /// For example, rows 1, 2, 3 against server tables 1 and 3 leave rows 1 and 3.
         /// </summary>
         private void RefreshCurrentList()
         {

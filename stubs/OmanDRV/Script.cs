@@ -50,14 +50,14 @@ namespace ORDERMAN.OmanDRV
         /// after Open has returned, so its events come from the background, a moment later, once
         /// the caller has attached its handlers.
         /// </summary>
-        internal static TerminalScript Start(HermesNetwork network, Action<string> error, Action connected = null)
+        internal static TerminalScript Start(HermesNetwork network, Action<string> error, Action connected)
         {
             string path = Environment.GetEnvironmentVariable("OMANDRV_SCRIPT");
             var script = string.IsNullOrEmpty(path) || !File.Exists(path) ? null : new TerminalScript(network, File.ReadAllLines(path));
             new Thread(() =>
             {
                 Thread.Sleep(500);
-                connected?.Invoke();
+                connected();
                 if (script != null)
                     script.Run();
                 else if (!string.IsNullOrEmpty(path))
