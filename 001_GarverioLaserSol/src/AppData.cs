@@ -793,8 +793,8 @@ namespace Garverio.LaserSol
                             int.TryParse(tableZoneMapCoupler[0], out tableId);
                             int mapId = 1;
                             int.TryParse(tableZoneMapCoupler[1], out mapId);
-                            // A table id that appears twice makes Add throw. The empty catch below
-                            // then leaves the table list empty.
+                            // A table id that appears twice makes Add throw. The catch below then
+                            // logs the error and leaves the table list empty.
                             tablesZonesMap.Add(tableId, mapId);
                         }
                     }
@@ -834,8 +834,9 @@ namespace Garverio.LaserSol
                     OLEUtils.FinalizeOLEObject(oleQry);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                AppStatic.LogManager.Add("Errore durante il caricamento della lista tavoli (" + ex.Message + ")");
             }
 
             try
@@ -2277,6 +2278,7 @@ namespace Garverio.LaserSol
             }
             catch (Exception ex)
             {
+                OLEUtils.DestroyTableOleObject(tO);
                 AppStatic.LogManager.Add("Errore durante la chiusura del tavolo {0}({1}): {2}", table.Id, table.Description, ex.Message);
                 return false;
             }

@@ -69,11 +69,10 @@ namespace Garverio.LaserSol
         /// </summary>
         public static Dictionary<int, AppCore> DeviceInstances = InitDeviceInstances();
         /// <summary>
-        /// Set as a side effect of InitHAMainObject, which runs during field initialisation. Any
-        /// initialiser placed earlier in the file that assigns this field would be overwritten here
-        /// by false, so it must stay after line 39's field or keep no initialiser.
+        /// Set as a side effect of InitHAMainObject, which runs during field initialisation. It
+        /// keeps no initialiser, which would run later and overwrite the server's value.
         /// </summary>
-        private static bool _disableGroupOrders = false;
+        private static bool _disableGroupOrders;
 
         #endregion
 
@@ -344,9 +343,9 @@ namespace Garverio.LaserSol
 
             var dir = new DirectoryInfo(folder);
 
-            // This compares for equality, so the flag is cleared only when ReadOnly is the sole
-            // attribute set. A directory that also carries other attributes keeps ReadOnly.
-            if (dir.Attributes == FileAttributes.ReadOnly)
+            // A directory always carries the Directory attribute, so the ReadOnly flag is tested
+            // on its own.
+            if ((dir.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
             {
                 dir.Attributes &= ~FileAttributes.ReadOnly;
             }
@@ -358,12 +357,11 @@ namespace Garverio.LaserSol
         /// Builds one string from the folder path, each subfolder's result and every file's MD5
         /// plus path, then hashes it. Because checksum is passed into and appended from the
         /// recursive call, earlier text is fed back in, so the result depends on directory
-        /// enumeration order. When relativePath is empty, Replace with an empty old value throws
-        /// ArgumentException; that exception is caught by the public wrapper and turned into null.
+        /// enumeration order. When relativePath is empty, paths are taken whole.
         /// </summary>
         private static string CalculateChecksum(string folder, string checksum, string relativePath)
         {
-            checksum += folder.Replace(relativePath, string.Empty);
+            checksum += relativePath.Length > 0 ? folder.Replace(relativePath, string.Empty) : folder;
 
             var dirs = Directory.GetDirectories(folder);
             foreach (var subFolder in dirs)
@@ -379,7 +377,7 @@ namespace Garverio.LaserSol
                     byte[] hashData = _md5.ComputeHash(fs);
 
                     checksum += BitConverter.ToString(hashData).Replace("-", string.Empty);
-                    checksum += file.Replace(relativePath, string.Empty);
+                    checksum += relativePath.Length > 0 ? file.Replace(relativePath, string.Empty) : file;
                 }
             }
 
@@ -1146,22 +1144,24 @@ namespace Garverio.LaserSol
         }
 
         /// <summary>
-        /// Opens each subkey again at every step without disposing it. A missing subkey makes
-        /// OpenSubKey return null, which then throws NullReferenceException.
+        /// Each key opened is disposed once searched. A missing subkey makes OpenSubKey return
+        /// null, which then throws NullReferenceException.
         /// </summary>
         private static IEnumerable<object> SearchRegistry(RegistryKey root, string subkey, string search)
         {
-            foreach (var sub in root.OpenSubKey(subkey).GetSubKeyNames())
+            using (var key = root.OpenSubKey(subkey))
+            foreach (var sub in key.GetSubKeyNames())
             {
-                foreach (var value in root.OpenSubKey(subkey).OpenSubKey(sub).GetValueNames())
+                using (var subKey = key.OpenSubKey(sub))
+                foreach (var value in subKey.GetValueNames())
                 {
                     if (value == search)
                     {
-                        yield return root.OpenSubKey(subkey).OpenSubKey(sub).GetValue(value);
+                        yield return subKey.GetValue(value);
                     }
                 }
 
-                foreach (var item in SearchRegistry(root.OpenSubKey(subkey), sub, search))
+                foreach (var item in SearchRegistry(key, sub, search))
                 {
                     yield return item;
                 }

@@ -72,9 +72,9 @@ namespace Garverio.LaserSol
                 tableDescription = String.Format("TAV {0}", table.Description);
             }
             _beltPrinterJob.Commands.PaperFeed(80);
-            // tableDescription already begins with "TAV", so the header reads "TAV: TAV 12" or
-            // "TAV: TAV 12.A".
-            _beltPrinterJob.Commands.PrintText(String.Format("TAV: {0}", tableDescription));
+            // tableDescription already begins with "TAV", so the header reads "TAV 12" or
+            // "TAV 12.A".
+            _beltPrinterJob.Commands.PrintText(tableDescription);
 
             _beltPrinterJob.Commands.PaperFeed(50);
             _beltPrinterJob.Commands.SelectFont(0, 0, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_2, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontSize.SIZE_2, ORDERMAN.OmanDRV.Hermes.Bluetooth.BeltPrinterFontRotation.NORMAL, 0x00);

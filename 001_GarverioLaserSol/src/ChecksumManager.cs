@@ -26,7 +26,7 @@ namespace Garverio.LaserSol
 
         #region Singleton
         private ChecksumManager() { }
-        private static ChecksumManager _instance;
+        private static ChecksumManager _instance = new ChecksumManager();
 
         public static ChecksumManager Instance
         {

@@ -148,12 +148,11 @@ namespace Garverio.LaserSol {
         }
 
         /// <summary>
-        /// Text is set after Show; the Shown handler has already selected the textbox content when
-        /// this line runs.
+        /// Text is set before Show, so the Shown handler selects the new description.
         /// </summary>
         internal void Show(string description) {// impostazioni visualizzazione            
-            this.Show();
             this.txtDescription.Text = description;
+            this.Show();
         }
 
         private void btnKeybLayout_Click(object sender, EventArgs e) {

@@ -298,10 +298,11 @@ namespace Garverio.LaserSol
         {
             ShowReceivingImage(false);
 
-            // A successful read only sets the transponder bytes. The rest of the card data is then
-            // filled in from application data using that ID.
+            // A successful read sets the transponder bytes on an emptied card. The rest of the card
+            // data is then filled in from application data using that ID.
             if (e.Result == ResultEventArgs.ReadOrdercardResult.Success)
             {
+                _cardInfo.Reset();
                 _cardInfo.TransponderId.Bytes = e.TransponderId;
 
                 UpdateCardInfoData();
@@ -310,9 +311,8 @@ namespace Garverio.LaserSol
             }
             else
             {
-                // A failed read clears only the transponder ID, so the other card fields keep
-                // their previous values.
-                _cardInfo.TransponderId.Reset();
+                // A failed read clears the card, so no data of a card read before stays.
+                _cardInfo.Reset();
 
                 _lastErrorMessage = e.Result.ToString();
             }

@@ -912,10 +912,8 @@ namespace Garverio.LaserSol
 			double amount2 = selectedOrder.Amount;
 			if (amount > amount2 && selectedOrder.IdMovTav > 0 && _selectedOrderItem.ChildGroup.Count > 0)
 			{
-				Order order = AppStatic.CloneOrder(selectedOrder);
-				order.IdMovTav = 0;
 				// Example: a sent order of 2 raised to 5 adds a new order of 3.
-				order.Amount = amount - amount2;
+				Order order = OrderCloning.CreateAmountIncreaseClone(selectedOrder, amount);
 				AddOrderAndChildsToOrdersList(order);
 			}
 			else if (amount == 0.0 && selectedOrder.IdMovTav <= 0)
@@ -945,7 +943,7 @@ namespace Garverio.LaserSol
 
 		private void AddOrderAndChildsToOrdersList(Order order)
 		{
-			AddPlateToOrdersList(order.Plate);
+			AddOrderToOrdersList(order);
 			for (int i = 0; i < order.LinkedOrders.Count; i++)
 			{
 				Order order2 = order.LinkedOrders[i];
@@ -1054,18 +1052,24 @@ namespace Garverio.LaserSol
 			SetMiniNumpadVisible();
 		}
 
-		private void SendCurrentSequence()
+		/// <summary>
+		/// False when the orders could not be sent; the error has then been shown.
+		/// </summary>
+		private bool SendCurrentSequence()
 		{
 			try
 			{
 				OrdersList orders = AppStatic.GetOrders(lstOrders);
-				AppData.SendTableImmediately(AppCore.Table, orders);
+				if (!AppData.SendTableImmediately(AppCore.Table, orders))
+					throw new Exception("Impossibile chiudere la sessione sul tavolo.");
 				LoadOrders();
+				return true;
 			}
 			catch (Exception ex)
 			{
 				AppCore.ShowMessageBox($"Errore durante l'invio sequenza del tavolo {AppCore.Table.Id}", CustomMessageBoxType.Warning, CustomMessageBoxButtons.Ok);
 				AppStatic.LogManager.Add("Errore durante l'invio sequenza del tavolo {0} [{1}]", AppCore.Table.Id, ex.Message);
+				return false;
 			}
 		}
 
@@ -1457,9 +1461,10 @@ namespace Garverio.LaserSol
 			{
 				AppCore.ShowLoadingForm(LoadingBoxType.Send, "Invio comande", "Invio comande in corso...");
 				base.Device.Transmit();
-				SendCurrentSequence();
+				bool sent = SendCurrentSequence();
 				AppCore.HideLoadingForm();
-				ShowPrintFunctionsPopup();
+				if (sent)
+					ShowPrintFunctionsPopup();
 			}
 		}
 
@@ -1882,7 +1887,7 @@ namespace Garverio.LaserSol
 				else if (order.BillRef.Equals(AppCore.Table.CurrentBillRef))
 				{
 					AddOrderToOrdersList(order, mark: false);
-					LoadOrderListItems(order.LinkedOrders);
+					LoadOrderListItems(order.LinkedOrders, showSentSequences);
 				}
 			}
 		}
@@ -1890,8 +1895,9 @@ namespace Garverio.LaserSol
 		/// <summary>
 		/// Sent orders find their owner by id: a menu through IdMovMenu, a mix through IdMainPMix,
 		/// a variation through IdMainMovTav. Variations of components are searched one level down.
-		/// Unsent orders attach to an open mix first, then to the last menu when IdPoolMenu is set,
-		/// and variations attach to the selected dish.
+		/// Unsent orders attach to an open mix first (a variation, with no row selected, to its last
+		/// part), then to the last menu when IdPoolMenu is set, and variations attach to the
+		/// selected dish.
 		/// </summary>
 		private ListItem GetListItemOwner(Order order)
 		{
@@ -1968,9 +1974,9 @@ namespace Garverio.LaserSol
 								return _selectedOrderItem;
 							}
 						}
-						else if (_selectedOrderItem.ChildGroup.Count > 0)
+						else if (lstOrders.Group[mainPMixIndex].ChildGroup.Count > 0)
 						{
-							return _selectedOrderItem.ChildGroup[_selectedOrderItem.ChildGroup.Count - 1];
+							return lstOrders.Group[mainPMixIndex].ChildGroup[lstOrders.Group[mainPMixIndex].ChildGroup.Count - 1];
 						}
 					}
 					else
@@ -2317,9 +2323,10 @@ namespace Garverio.LaserSol
 			{
 				AppCore.ShowLoadingForm(LoadingBoxType.Send, "Invio comande", "Invio comande in corso...");
 				base.Device.Transmit();
-				SendCurrentSequence();
+				bool sent = SendCurrentSequence();
 				AppCore.HideLoadingForm();
-				AppCore.ShowOrderSplitForm(this, ShowOrderSplitFormMode.SplitBill);
+				if (sent)
+					AppCore.ShowOrderSplitForm(this, ShowOrderSplitFormMode.SplitBill);
 			}
 		}
 

@@ -233,6 +233,9 @@ namespace Garverio.LaserSol
 
             Plate _plate = e.Item.Tag as Plate;
             ListItem _listItem = this.lstPlateMenuComponents.GetSelectedItem();
+            // Another plate for the course drops the variations chosen for the previous one.
+            if ((_listItem.Tag as PlateMenuPoolSelectionItem).SelectedPlate?.PlateId != _plate.PlateId)
+                _listItem.ChildGroup.Clear();
             _listItem.Cells[(int)MENUITEMSCOLUMNS.PLATECODE].Value = StringManager.Instance.GetStringID(_plate.ShortDescription);
             (_listItem.Tag as PlateMenuPoolSelectionItem).SelectedPlate = _plate;
 

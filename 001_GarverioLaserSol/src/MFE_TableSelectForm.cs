@@ -107,7 +107,8 @@ namespace Garverio.LaserSol
 
             Garverio.LaserSol.Metadata.Table masterTable = UpdateTables();
 
-            lstTables.UnMarkAll();
+            foreach (List list in _lists.Values)
+                list.UnMarkAll();
 
             // Moving a bill or a dish out of an empty table is refused. Handlers stay
             // unregistered, and closing the message goes back to the tables map.
@@ -535,6 +536,8 @@ namespace Garverio.LaserSol
                 // picking table 7 whose MasterTableId is 3 links this table to table 3.
                 if (masterTable.MasterTableId != 0)
                     masterTable = this.AppCore.GetTableById(masterTable.MasterTableId);
+                if (masterTable.Id == _table.Id)
+                    throw new Exception("Il tavolo di destinazione non può essere lo stesso tavolo");
 
                 // The state list holds the source first, then the master; the callback passes it
                 // in that order to the tables map.

@@ -76,6 +76,13 @@ namespace Garverio.LaserSol
             }
             lstTables.CellGesture += lstTables_CellGesture;
             lstTables.CellRegionGesture += lstTables_CellRegionGesture;
+            // The zone lists cloned from lstTables follow it.
+            foreach (List list in _lists.Values)
+            {
+                if (list == lstTables) continue;
+                list.CellGesture += lstTables_CellGesture;
+                list.CellRegionGesture += lstTables_CellRegionGesture;
+            }
             btnLogout.Click += btnLogout_Click;
         }
 
@@ -93,6 +100,13 @@ namespace Garverio.LaserSol
             }
             lstTables.CellGesture -= lstTables_CellGesture;
             lstTables.CellRegionGesture -= lstTables_CellRegionGesture;
+            // The zone lists cloned from lstTables follow it.
+            foreach (List list in _lists.Values)
+            {
+                if (list == lstTables) continue;
+                list.CellGesture -= lstTables_CellGesture;
+                list.CellRegionGesture -= lstTables_CellRegionGesture;
+            }
             btnLogout.Click -= btnLogout_Click;
 
         }
@@ -696,8 +710,9 @@ namespace Garverio.LaserSol
             }
             else
             {
-                // The first zone uses the list from the form itself. Later zones get a clone with
-                // gestures wired here, because RegisterEventHandlers only covers lstTables.
+                // The first zone uses the list from the form itself. Later zones get a clone, with
+                // gestures wired here while the form's handlers are registered; afterwards
+                // RegisterEventHandlers and UnregisterEventHandlers cover it too.
                 if (_lists.Count == 0)
                 {
                     newlist = lstTables;
@@ -705,8 +720,11 @@ namespace Garverio.LaserSol
                 else
                 {
                     newlist = lstTables.Clone();
-                    newlist.CellGesture += lstTables_CellGesture;
-                    newlist.CellRegionGesture += lstTables_CellRegionGesture;
+                    if (_eventHandlersRegistered)
+                    {
+                        newlist.CellGesture += lstTables_CellGesture;
+                        newlist.CellRegionGesture += lstTables_CellRegionGesture;
+                    }
                 }
                 // The value 3 is passed as the fallback for items per row.
                 newlist.Group.ItemsPerRow = AppStatic.GetItemsPerRow(Device, this, lstTables, 3);

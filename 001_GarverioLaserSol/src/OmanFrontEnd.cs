@@ -43,9 +43,10 @@ namespace Garverio.LaserSol
                 _commClientFE = new HermesCommClient();
                 _commClientFE.Init();
 
-                // Handlers are attached only when Open returns null. Otherwise the constructor
-                // ends with no handlers attached and no exception thrown.
-                if (_commClientFE.Open() == null)
+                // Handlers are attached only when Open returns null. Otherwise the error it returns
+                // is thrown.
+                Exception openError = _commClientFE.Open();
+                if (openError == null)
                 {
                     _commClientFE.Hermes.DevicePowerOn += new EventHandler<PowerOnEventArgs>(Hermes_DevicePowerOn);
                     _commClientFE.NetworkConnected += _commClientFE_NetworkConnected;
@@ -53,6 +54,7 @@ namespace Garverio.LaserSol
                     _commClientFE.ErrorProvider += new EventHandler<ErrorProviderEventArgs>(oman_ErrorProvider);
                     return;
                 }
+                throw openError;
             }
             else
             {
@@ -78,7 +80,10 @@ namespace Garverio.LaserSol
                     return;
                 }
                 else
+                {
+                    DisposeOmanFacade();
                     throw new Exception("Impossibile avviare la rete Orderman. Controllare la configurazione: porta seriale, .NET Framework");
+                }
             }
         }
 

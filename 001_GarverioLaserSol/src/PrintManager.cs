@@ -117,8 +117,8 @@ namespace Garverio.LaserSol
 
                 // The bill is brought in line with the orders only when the two totals differ.
                 // When they match, its lines are left as they are and the table is reported Empty.
-                // The comparison is exact equality on doubles.
-                if (ordersAmount != contoAmount)
+                // The sums are compared at the three decimals of a quantity.
+                if (Math.Round(ordersAmount, 3) != Math.Round(contoAmount, 3))
                 {
                     tableStatus = TableStatus.Busy;
 

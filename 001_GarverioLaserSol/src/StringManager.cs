@@ -13,7 +13,7 @@ namespace Garverio.LaserSol
         /// <summary>
         /// The private instance
         /// </summary>
-        private static StringManager _instance;
+        private static StringManager _instance = new StringManager();
         #endregion
         #region Private Members
         /// <summary>
@@ -66,6 +66,7 @@ namespace Garverio.LaserSol
             try
             {
                 _strings.Clear();
+                _reverseStrings.Clear();
             }
             finally
             {

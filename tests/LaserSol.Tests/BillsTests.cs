@@ -142,8 +142,12 @@ namespace Garverio.LaserSol.Tests
         [Fact]
         public void CardThatDoesNotCoverTheBillIsRefusedAndNoReaderNoCard()
         {
-            string output = Terminals.RunToEnd(Order(options: "ordercard"), new[] { "press btnOpenCardReader", "wait MFE_OrdersCardForm", "card 11223344", "print",
-                "press btnConfirm", "wait MFE_OrdersForm", "press btnPrint", "wait MFE_MessageBox" });
+            string output = Terminals.RunToEnd(Order(options: "ordercard"), new[] { "press btnOpenCardReader", "wait MFE_OrdersCardForm", "card 0A1B2C3D", "card fail", "print",
+                "card 11223344", "print", "press btnConfirm", "wait MFE_OrdersForm", "press btnPrint", "wait MFE_MessageBox" });
+            // A failed read after a good one leaves no card, not the credit of the card read before.
+            string afterFail = output.Substring(output.IndexOf("> card fail"), output.IndexOf("> card 11223344") - output.IndexOf("> card fail"));
+            Assert.Contains("Card non presente", afterFail);
+            Assert.DoesNotContain("Bianchi", afterFail);
             Assert.Contains("POSSIBILE", output);
             Assert.Contains("disponibilità non copre", output);
             output = Terminals.Run(Order().Concat(new[] { "press btnOpenCardReader" }).ToArray());

@@ -73,12 +73,15 @@ namespace Garverio.LaserSol.Tests
         public void SetMenuAddsTheCourseChosenInEachPool()
         {
             RunToEnd(OpenTable(), Steps("pick lstPlates Menu", "click lstPlates Menu giorno", "wait MFE_PlateMenuForm", "gesture lstPlateMenuComponents Primo Tap",
-                "gesture lstSelectionPool Lasagne Tap region=0", "gesture lstPlateMenuComponents Secondo Tap", "gesture lstSelectionPool Pollo Tap region=0",
+                "gesture lstSelectionPool Spaghetti Tap region=1", "wait MFE_PlateVariationsForm", "gesture lstVariations Parmigiano Tap", "press btnConfirm",
+                "wait MFE_PlateMenuForm", "gesture lstSelectionPool Lasagne Tap region=0", "gesture lstPlateMenuComponents Secondo Tap", "gesture lstSelectionPool Pollo Tap region=0",
                 "press btnConfirm", "wait MFE_OrdersForm", "press btnConfirm", "wait MFE_TablesMapForm"));
             string menu = Line(501, "ID");
             Assert.Equal(menu, Line(202, "IDMOVMENU"));
             Assert.Equal(menu, Line(304, "IDMOVMENU"));
             Assert.Equal("25.0000", Line(501, "PREZZO"));
+            // The parmesan chosen for the spaghetti went with them.
+            Assert.Null(Line(251, "ID"));
         }
 
         [Fact]
@@ -117,6 +120,15 @@ namespace Garverio.LaserSol.Tests
                 "press btnConfirm", "wait MFE_TablesMapForm"));
             Assert.Contains("Impossibile inserire un valore / negativo.", output);
             Assert.Equal("3.000", Line(901, "QUANT"));
+
+            // A sent lasagne with parmesan raised to 3 adds 2 more of both.
+            _hotel.ResetTables();
+            RunToEnd(OpenTable(), Steps("pick lstPlates Primi", "click lstPlates Lasagne region=1", "wait MFE_PlateVariationsForm", "gesture lstVariations Parmigiano Tap",
+                "press btnConfirm", "wait MFE_OrdersForm", "press btnConfirm", "wait MFE_TablesMapForm", "gesture lstTables T1 LongPress region=1", "wait MFE_OrdersForm",
+                "gesture lstOrders Lasagne DoubleTap cell=0 region=1", "wait MFE_AmountEditorForm", "type txtValue 3", "press btnConfirm", "wait MFE_OrdersForm",
+                "press btnConfirm", "wait MFE_TablesMapForm"));
+            Assert.Equal("3.000", _hotel.Value("SELECT SUM(QUANT) AS N FROM MOVTAV WHERE TAVOLO = 1 AND PIATTO = 202"));
+            Assert.Equal("3.000", _hotel.Value("SELECT SUM(QUANT) AS N FROM MOVTAV WHERE TAVOLO = 1 AND PIATTO = 251"));
         }
 
         [Fact]
@@ -158,6 +170,15 @@ namespace Garverio.LaserSol.Tests
             Assert.Equal("1", _hotel.Value("SELECT AVANZSEQ FROM TAVOLI WHERE CODICE = 1"));
             Assert.Equal("Mario", _hotel.Value("SELECT LOCKEDBY FROM TAVOLI WHERE CODICE = 1"));
             Assert.Equal("1.000", Line(202, "QUANT"));
+
+            // Older sequences shown on request come with their variations.
+            _hotel.ResetTables();
+            RunToEnd(OpenTable(), Steps("pick lstPlates Secondi", "click lstPlates Cotoletta region=1", "wait MFE_PlateVariationsForm", "gesture lstVariations Patatine Tap",
+                "press btnConfirm", "wait MFE_OrdersForm", "press btnConfirm", "wait MFE_TablesMapForm"));
+            _hotel.Execute("UPDATE TAVOLI SET AVANZSEQ = 5 WHERE CODICE = 1");
+            output = RunToEnd(TablesMapTests.Login(), Steps("gesture lstTables T1 LongPress region=1", "wait MFE_CoverChargeForm", "press btnCancel",
+                "wait MFE_OrdersForm", "press btnShowSentOrders", "print"));
+            Assert.Contains("Patatine", Terminals.Screen(output, "[1001] MFE_OrdersForm"));
         }
 
         [Fact]

@@ -137,11 +137,16 @@ namespace Garverio.LaserSol.Tests
             string output = RunToEnd(Login(), Steps("gesture lstTables T3 LongPress", "press btnTableFunctions", "wait MFE_TableFunctionsPopup",
                 "pick lstTableFunctions Libera tavolo", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_TablesMapForm",
                 "gesture lstTables T1 LongPress", "press btnTableFunctions", "wait MFE_TableFunctionsPopup", "pick lstTableFunctions Sposta tavolo",
-                "wait MFE_TableSelectForm", "gesture lstTables T4 Tap", "press btnOK", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_TablesMapForm"));
+                "wait MFE_TableSelectForm", "gesture lstTables T4 Tap", "press btnOK", "wait MFE_MessageBox", "press btnConfirm", "wait MFE_TablesMapForm",
+                "gesture lstTables T4 SlideUp", "wait MFE_TableSelectForm", "press btnZone", "gesture lstTables T7 Tap", "press btnCancel", "wait MFE_TablesMapForm",
+                "press btnZone", "gesture lstTables T4 SlideUp", "wait MFE_TableSelectForm", "press btnZone", "press btnOK", "wait MFE_MessageBox"));
             Assert.Contains("lblMessage: Liberato tavolo T3", output);
             Assert.Null(Table(3, "ORAOCCUPAZ"));
             Assert.Contains("lblMessage: Spostato il conto del tavolo T1 / al tavolo T4", output);
             Assert.Null(Table(1, "ORAOCCUPAZ"));
+            // A table marked on the other zone and left with Annulla is not chosen the next time.
+            Assert.Contains("lblMessage: Nessun tavolo selezionato.", output);
+            Assert.Null(Table(7, "ORAOCCUPAZ"));
         }
 
         [Fact]
@@ -172,6 +177,12 @@ namespace Garverio.LaserSol.Tests
                 "wait MFE_TablesMapForm"));
             Assert.Contains("lblMessage: Separato tavolo T6", output);
             Assert.Null(Table(6, "TAVPRINC"));
+
+            // T2 cannot be linked to T6, which is linked to T2 itself.
+            _hotel.Ha.LinkTables(2, 6);
+            output = RunToEnd(Login(), Steps("gesture lstTables T2 SlideDown", "wait MFE_TableSelectForm", "gesture lstTables T6 Tap", "press btnOK", "wait MFE_MessageBox"));
+            Assert.Contains("non può essere lo stesso tavolo", output);
+            Assert.Null(Table(2, "TAVPRINC"));
         }
     }
 }

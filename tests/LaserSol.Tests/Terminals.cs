@@ -121,6 +121,7 @@ namespace Garverio.LaserSol.Tests
             string login = Terminals.Screen(output, "[1001] MFE_LoginForm");
             Assert.Contains("| Mario", login);
             Assert.Contains("| Anna", login);
+            Assert.NotNull(AppStatic.CalculateChecksum(AppStatic.GetResourcesDir(), false));
         }
     }
 }

@@ -142,9 +142,9 @@ namespace Garverio.LaserSol.DesktopFrontEnd
         {
             OrdersList ordersList = new OrdersList();
 
-            // The upper bound is exclusive: with _maxOrdersCount = 5 this gives 1 to 4 orders. A
-            // value of 1 always gives 1, and a value below 1 makes Next throw.
-            int ordersCount = _randomGenerator.Next(1, _maxOrdersCount);
+            // The upper bound is exclusive, hence the + 1: with _maxOrdersCount = 5 this gives 1
+            // to 5 orders. A value of 0 or 1 gives 1.
+            int ordersCount = _randomGenerator.Next(1, _maxOrdersCount + 1);
             for (int i = 0; i < ordersCount; i++)
             {
                 int rndPlateId = _randomGenerator.Next(_testPlates.Count);
@@ -173,9 +173,9 @@ namespace Garverio.LaserSol.DesktopFrontEnd
             // Duplicates are not filtered out, so the same plate can be added more than once.
             while (platesList.Count < MAX_TEST_PLATES)
             {
-                // The upper bound is exclusive, so the plate with the highest code is never
-                // picked; with min 1 and max 50 the codes drawn are 1 to 49.
-                int randPlateId = _randomGenerator.Next(minPlateId, maxPlateId);
+                // The upper bound is exclusive, hence the + 1: with min 1 and max 50 the codes
+                // drawn are 1 to 50.
+                int randPlateId = _randomGenerator.Next(minPlateId, maxPlateId + 1);
                 string sqlString = string.Format("SELECT p.* FROM PIATTI p WHERE p.VARIAZIONE <> 'S' AND (p.MODPIATTIMIX <= 0 or p.MODPIATTIMIX IS NULL) AND (p.MENU <> 'S') AND p.CODICE = {0} ", randPlateId);
                 GenericOLEQuery oleQuery = new GenericOLEQuery(_hotelAutomationObj, sqlString);
                 try
@@ -301,9 +301,8 @@ namespace Garverio.LaserSol.DesktopFrontEnd
         }
 
         /// <summary>
-        /// Same random-draw method as LoadTestPlates: the highest table code is never picked,
-        /// duplicates are possible, and the loop never stops if fewer than MAX_TEST_TABLES codes
-        /// exist.
+        /// Same random-draw method as LoadTestPlates: duplicates are possible, and the loop never
+        /// stops if fewer than MAX_TEST_TABLES codes exist.
         /// </summary>
         private TablesList LoadTestTables()
         {
@@ -313,7 +312,7 @@ namespace Garverio.LaserSol.DesktopFrontEnd
             int maxTableId = GetMaxTableId();
             while (tablesList.Count < MAX_TEST_TABLES)
             {
-                int randTableId = _randomGenerator.Next(minTableId, maxTableId);
+                int randTableId = _randomGenerator.Next(minTableId, maxTableId + 1);
                 string sqlString = string.Format("SELECT t.* FROM TAVOLI t WHERE t.CODICE = {0}", randTableId);
                 GenericOLEQuery oleQuery = new GenericOLEQuery(_hotelAutomationObj, sqlString);
                 try
@@ -570,12 +569,12 @@ namespace Garverio.LaserSol.DesktopFrontEnd
                     throw new Exception("Chiusura tavolo " + table.Id.ToString() + " (Palmare: " + _testDeviceSNR.ToString() + ") (" + ex.Message + ")");
                 }
 
-                // Released only on success; if an exception happens after Open, haTable is not
-                // finalized on this path.
+                // Released here on success, and by the catch below after an error.
                 OLEUtils.FinalizeOLEObject(haTable);
             }
             catch (Exception ex)
             {
+                OLEUtils.DestroyTableOleObject(haTable);
                 AppStatic.LogManager.Add("Errore durante la chiusura del tavolo: {0}", ex.Message);
                 return false;
             }

@@ -307,11 +307,12 @@ namespace Garverio.OLE.HotelAutomationWrap
         }
 
         /// <summary>
-        /// Close only drops the reference. After it, the finalizer finds null and does not call
-        /// Marshal.ReleaseComObject, and any other member throws.
+        /// Close releases the object and drops the reference. After it, any other member throws.
         /// </summary>
         public void Close()
         {
+            if (this._haConto != null && Marshal.IsComObject(this._haConto))
+                Marshal.ReleaseComObject(this._haConto);
             this._haConto = null;
         }
 

@@ -63,6 +63,9 @@ namespace Garverio.OLE.HotelAutomationWrap
 
         public void Execute()
         {
+            // A query executed again releases the results of the previous run.
+            if (this._qry != null && Marshal.IsComObject(this._qry))
+                Marshal.ReleaseComObject(this._qry);
             switch (this._dbType)
             {
                 case HotelDBType.Azienda:

@@ -86,9 +86,11 @@ namespace Garverio.OLE.HotelAutomationWrap
 
         public void Close()
         {
-            // Once the field is null, every member except IsOpen throws NullReferenceException,
-            // and the finalizer skips the release.
+            // The object is released here; once the field is null, every member except IsOpen
+            // throws NullReferenceException.
             this._haTable.Chiudi();
+            if (Marshal.IsComObject(this._haTable))
+                Marshal.ReleaseComObject(this._haTable);
             this._haTable = null;
         }
 
