@@ -12,7 +12,7 @@ namespace Garverio.LaserSol.Tests
     public class KeyVaultTests
     {
         private static readonly string ExampleDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-            "..", "..", "..", "..", "..", "002_GarverioAzure", "example", "bin", "Debug", "net48"));
+            "..", "..", "..", "..", "..", "GarverioAzure", "example", "bin", "Debug", "net48"));
 
         private static string GetSecret(string dir, string name)
         {
