@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 using Garverio.OLE.Properties;
 
@@ -160,22 +159,18 @@ namespace Garverio.OLE
             #region Common Functions
             public static string BuildSelectSQL(string tableName, params string[] conditions)
             {
-                string selectSQL = string.Format("SELECT * FROM {0} ", tableName) + BuildSQLParams(conditions);
-                return selectSQL;
+                return string.Format("SELECT * FROM {0} ", tableName) + BuildSQLParams(conditions);
             }
 
             public static string BuildDeleteSQL(string tableName, string[] conditions)
             {
-                string deleteSQL = string.Format("DELETE FROM {0} ", tableName) + BuildSQLParams(conditions);
-                return deleteSQL;
+                return string.Format("DELETE FROM {0} ", tableName) + BuildSQLParams(conditions);
             }
 
             public static string BuildSQLParams(string[] conditions)
             {
                 string sqlCondition = "";
-                int idx = conditions.Count();
-
-                for (int i = 0; i < idx; i++)
+                for (int i = 0; i < conditions.Length; i++)
                 {
                     if (i == 0)
                     {
@@ -185,7 +180,7 @@ namespace Garverio.OLE
                     {
                         sqlCondition += "AND ";
                     }
-                    sqlCondition += string.Format("{0}", conditions[i]);
+                    sqlCondition += conditions[i];
                 }
 
                 return sqlCondition;

@@ -12,7 +12,7 @@ namespace Garverio.OLE.HotelAutomationWrap
     /// Wraps one Hotel.HotelAutomation COM instance. Connected reports only the _connected flag,
     /// which the constructor sets to false.
     /// </summary>
-    public class HotelAutomationObj : Garverio.OLE.HotelAutomationWrap.BaseOLEObject
+    public class HotelAutomationObj : BaseOLEObject
     {
         Hotel.HotelAutomation _haInstance;
         bool _connected;
@@ -47,8 +47,8 @@ namespace Garverio.OLE.HotelAutomationWrap
         public delegate void ConnectEvent(object sender);
         public delegate void QuitEvent(object sender);
 
-        public event HotelAutomationObj.ConnectEvent OnConnect;
-        public event HotelAutomationObj.QuitEvent OnQuit;
+        public event ConnectEvent OnConnect;
+        public event QuitEvent OnQuit;
 
         private void _haInstance_OnQuit()
         {
