@@ -246,15 +246,15 @@ namespace Garverio.LaserSol
 		/// </summary>
 		private void SetMiniNumpadVisible()
 		{
-			bool flag = AppStatic.GetShowMiniNumpad(base.Device, true);
+			bool showMiniNumpad = AppStatic.GetShowMiniNumpad(base.Device, true);
 			foreach (Button button in _btnsNumPad)
 			{
-				button.SetVisible(flag);
+				button.SetVisible(showMiniNumpad);
 			}
-			int num = (flag ? 175 : 200);
-			if (lstPlates.Height != num)
+			int plateListHeight = (showMiniNumpad ? 175 : 200);
+			if (lstPlates.Height != plateListHeight)
 			{
-				lstPlates.Height = num;
+				lstPlates.Height = plateListHeight;
 			}
 		}
 
@@ -639,8 +639,8 @@ namespace Garverio.LaserSol
 			text = text + $"Prezzo unit.: {orderPrice:C}" + Environment.NewLine;
 			text = text + $"Quantità: {selectedOrderAmount:F}" + Environment.NewLine;
 			text += "---" + Environment.NewLine;
-			decimal num = orderPrice * Convert.ToDecimal(selectedOrderAmount);
-			text += $"Totale linea: {num:C}";
+			decimal lineTotal = orderPrice * Convert.ToDecimal(selectedOrderAmount);
+			text += $"Totale linea: {lineTotal:C}";
 			AppCore.ShowMessageBox(text, CustomMessageBoxType.Info, CustomMessageBoxButtons.Ok, null, wrapText: false);
 		}
 
@@ -689,20 +689,20 @@ namespace Garverio.LaserSol
 			Order order = _selectedOrderItem.Tag as Order;
 			if (CheckCanEditOrderSequence(order))
 			{
-				int num = order.Sequence;
-				if (num < _currentSequence)
+				int sequence = order.Sequence;
+				if (sequence < _currentSequence)
 				{
-					num = _currentSequence;
+					sequence = _currentSequence;
 				}
-				else if (num == 9)
+				else if (sequence == 9)
 				{
-					num = 0;
+					sequence = 0;
 				}
 				else
 				{
-					num++;
+					sequence++;
 				}
-				UpdateOrderSequence(order, num);
+				UpdateOrderSequence(order, sequence);
 			}
 		}
 
@@ -732,20 +732,20 @@ namespace Garverio.LaserSol
 			Order order = _selectedOrderItem.Tag as Order;
 			if (CheckCanEditOrderSequence(order))
 			{
-				int num = order.Sequence;
-				if (num == 0)
+				int sequence = order.Sequence;
+				if (sequence == 0)
 				{
-					num = 9;
+					sequence = 9;
 				}
-				else if (num == _currentSequence)
+				else if (sequence == _currentSequence)
 				{
-					num = 0;
+					sequence = 0;
 				}
 				else
 				{
-					num--;
+					sequence--;
 				}
-				UpdateOrderSequence(order, num);
+				UpdateOrderSequence(order, sequence);
 			}
 		}
 
@@ -792,8 +792,8 @@ namespace Garverio.LaserSol
 			{
 				return false;
 			}
-			double num = newAmount - selectedOrder.Amount;
-			if (selectedOrder.IdMovTav > 0 && selectedOrder.LinkedOrders.Count > 0 && num < 0.0 && newAmount != 0.0)
+			double amountDelta = newAmount - selectedOrder.Amount;
+			if (selectedOrder.IdMovTav > 0 && selectedOrder.LinkedOrders.Count > 0 && amountDelta < 0.0 && newAmount != 0.0)
 			{
 				return false;
 			}
@@ -826,8 +826,8 @@ namespace Garverio.LaserSol
 			{
 				// Mix components are skipped because their amounts are fractions set by
 				// GetAmountCompPMix.
-				double num = Convert.ToDouble(_selectedOrderItem.Cells[0].Value);
-				SetAmount(order, ++num);
+				double amount = Convert.ToDouble(_selectedOrderItem.Cells[0].Value);
+				SetAmount(order, ++amount);
 			}
 		}
 
@@ -890,10 +890,10 @@ namespace Garverio.LaserSol
 			}
 			// The amount is read from the cell, not the order. An amount of 0 is not lowered any
 			// further.
-			double num = Convert.ToDouble(_selectedOrderItem.Cells[0].Value);
-			if (CheckCanEditOrderAmount(order, num) && num != 0.0)
+			double amount = Convert.ToDouble(_selectedOrderItem.Cells[0].Value);
+			if (CheckCanEditOrderAmount(order, amount) && amount != 0.0)
 			{
-				SetAmount(order, --num);
+				SetAmount(order, --amount);
 			}
 		}
 
@@ -909,8 +909,8 @@ namespace Garverio.LaserSol
 			{
 				return;
 			}
-			double amount2 = selectedOrder.Amount;
-			if (amount > amount2 && selectedOrder.IdMovTav > 0 && _selectedOrderItem.ChildGroup.Count > 0)
+			double currentAmount = selectedOrder.Amount;
+			if (amount > currentAmount && selectedOrder.IdMovTav > 0 && _selectedOrderItem.ChildGroup.Count > 0)
 			{
 				// Example: a sent order of 2 raised to 5 adds a new order of 3.
 				Order order = OrderCloning.CreateAmountIncreaseClone(selectedOrder, amount);
@@ -929,10 +929,10 @@ namespace Garverio.LaserSol
 					for (int i = 0; i < _selectedOrderItem.ChildGroup.Count; i++)
 					{
 						ListItem listItem = _selectedOrderItem.ChildGroup[i];
-						Order order2 = listItem.Tag as Order;
-						if (order2.Amount != 0.0)
+						Order childOrder = listItem.Tag as Order;
+						if (childOrder.Amount != 0.0)
 						{
-							order2.Amount = 0.0;
+							childOrder.Amount = 0.0;
 							listItem.Cells[0].Value = amount.ToString();
 						}
 					}
@@ -946,8 +946,8 @@ namespace Garverio.LaserSol
 			AddOrderToOrdersList(order);
 			for (int i = 0; i < order.LinkedOrders.Count; i++)
 			{
-				Order order2 = order.LinkedOrders[i];
-				AddOrderAndChildsToOrdersList(order2);
+				Order linkedOrder = order.LinkedOrders[i];
+				AddOrderAndChildsToOrdersList(linkedOrder);
 			}
 		}
 
@@ -988,12 +988,12 @@ namespace Garverio.LaserSol
 			_selectedOrderItem.ChildGroup.Clear();
 			for (int i = 0; i < selectedVariations.Count; i++)
 			{
-				Order order2 = selectedVariations[i];
+				Order variation = selectedVariations[i];
 				// Each variation uses its plate's default sequence if it has one, otherwise the
 				// dish's sequence.
-				Order order3 = new Order(order2.Plate, order2.Description, order2.Amount, order2.Modifier, order2.IdMovTav, (order2.Plate.DefaultSeq > 0) ? order2.Plate.DefaultSeq : order.Sequence, 0, 0, "", order.IdMainPMix, 0, AppDefinitions.DEF_PRICE, order.BillRef, false);
-				order3.DescriptionDB = order2.DescriptionDB;
-				AddOrderToOrdersList(order3, i == selectedVariations.Count - 1, replaceVariation: true);
+				Order variationOrder = new Order(variation.Plate, variation.Description, variation.Amount, variation.Modifier, variation.IdMovTav, (variation.Plate.DefaultSeq > 0) ? variation.Plate.DefaultSeq : order.Sequence, 0, 0, "", order.IdMainPMix, 0, AppDefinitions.DEF_PRICE, order.BillRef, false);
+				variationOrder.DescriptionDB = variation.DescriptionDB;
+				AddOrderToOrdersList(variationOrder, i == selectedVariations.Count - 1, replaceVariation: true);
 			}
 		}
 
@@ -1010,9 +1010,9 @@ namespace Garverio.LaserSol
 			AddOrderToOrdersList(order);
 			for (int i = 0; i < menuComponents.Count; i++)
 			{
-				int sequence2 = ((menuComponents[i].Plate.DefaultSeq > 0) ? menuComponents[i].Plate.DefaultSeq : _insertSequence);
-				Order order2 = AppStatic.CreateOrderFromPlate(menuComponents[i].Plate, 1.0, "", sequence2, menuComponents[i].IdPoolMenu, AppCore.Table.CurrentBillRef);
-				AddOrderToOrdersList(order2, mark: false, replaceVariation: true);
+				int componentSequence = ((menuComponents[i].Plate.DefaultSeq > 0) ? menuComponents[i].Plate.DefaultSeq : _insertSequence);
+				Order componentOrder = AppStatic.CreateOrderFromPlate(menuComponents[i].Plate, 1.0, "", componentSequence, menuComponents[i].IdPoolMenu, AppCore.Table.CurrentBillRef);
+				AddOrderToOrdersList(componentOrder, mark: false, replaceVariation: true);
 				for (int j = 0; j < menuComponents[i].LinkedOrders.Count; j++)
 				{
 					AddOrderToOrdersList(menuComponents[i].LinkedOrders[j], mark: false);
@@ -1364,8 +1364,8 @@ namespace Garverio.LaserSol
 		{
 			if (!AppCore.AppData.CancelTable(AppCore.Table))
 			{
-				string str = $"Errore durante la chiusura del tavolo {AppCore.Table.Id}({AppCore.Table.Description}) in CancelTable(): CancelTable() = false";
-				AppStatic.LogManager.Add(str);
+				string message = $"Errore durante la chiusura del tavolo {AppCore.Table.Id}({AppCore.Table.Description}) in CancelTable(): CancelTable() = false";
+				AppStatic.LogManager.Add(message);
 			}
 			lstOrders.Group.Clear();
 			AppCore.ShowTablesMapForm(this);
@@ -1422,8 +1422,8 @@ namespace Garverio.LaserSol
 			}
 			// A card counts as present only when it has a non-empty transponder id and a known
 			// type.
-			bool flag = _cardInfo != null && _cardInfo.TransponderId != null && _cardInfo.TransponderId.Bytes.Length != 0 && _cardInfo.CardType != CardType.Unknown;
-			if (AppData.HAObj.GetHABoolParameter("R_CardObbligatoria") && !flag)
+			bool cardPresent = _cardInfo != null && _cardInfo.TransponderId != null && _cardInfo.TransponderId.Bytes.Length != 0 && _cardInfo.CardType != CardType.Unknown;
+			if (AppData.HAObj.GetHABoolParameter("R_CardObbligatoria") && !cardPresent)
 			{
 				AppCore.ShowMessageBox("Nessuna card associata al conto. Impossibile avviare la stampa.", CustomMessageBoxType.Error, CustomMessageBoxButtons.Ok);
 				RegisterEventHandlers();
@@ -1435,8 +1435,8 @@ namespace Garverio.LaserSol
 			if (_cardInfo != null && _cardInfo.TransponderId.GetHalfByteEncoding() != 0)
 			{
 				decimal billTotal = AppData.GetBillTotal(AppCore.Table, AppStatic.GetOrders(lstOrders), AppData.PriceLists.GetPriceListById(_cardInfo.PriceListId));
-				decimal num = billTotal * (new decimal(100) - _cardInfo.Discount) / new decimal(100);
-				if (_cardInfo.AvailableCredit < num)
+				decimal discountedTotal = billTotal * (100m - _cardInfo.Discount) / 100m;
+				if (_cardInfo.AvailableCredit < discountedTotal)
 				{
 					AppCore.ShowMessageBox("È stata selezionata una card la cui disponibilità non copre l'importo del conto. Impossibile avviare la stampa.", CustomMessageBoxType.Error, CustomMessageBoxButtons.Ok);
 					// The handlers are restored on every refusal so the screen stays usable.
@@ -1619,18 +1619,18 @@ namespace Garverio.LaserSol
 		private double GetAmountCompPMix(int mainPMixIndex)
 		{
 			Order order = lstOrders.Group[mainPMixIndex].Tag as Order;
-			double num = Math.Round(1.0 / (double)order.Plate.PlateMixComps, 2);
+			double componentAmount = Math.Round(1.0 / order.Plate.PlateMixComps, 2);
 			int count = lstOrders.Group[mainPMixIndex].ChildGroup.Count;
-			double num2 = 0.0;
+			double assignedAmount = 0.0;
 			for (int i = 0; i < count; i++)
 			{
-				num2 += (lstOrders.Group[mainPMixIndex].ChildGroup[i].Tag as Order).Amount;
+				assignedAmount += (lstOrders.Group[mainPMixIndex].ChildGroup[i].Tag as Order).Amount;
 			}
-			if ((double)order.Plate.PlateMixComps - (double)count == 1.0)
+			if (order.Plate.PlateMixComps - count == 1.0)
 			{
-				return Math.Round(1.0 - num2, 2);
+				return Math.Round(1.0 - assignedAmount, 2);
 			}
-			return Math.Round(num, 2);
+			return Math.Round(componentAmount, 2);
 		}
 
 		private void MessageBoxCloseError(MessageBoxCloseReason reason, object state)
@@ -1729,8 +1729,8 @@ namespace Garverio.LaserSol
 		{
 			try
 			{
-				Favourite obj = (sender as Button).Tag as Favourite;
-				Plate plate = obj.Plate;
+				Favourite favourite = (sender as Button).Tag as Favourite;
+				Plate plate = favourite.Plate;
 				if (plate.IsMenu)
 				{
 					ShowPlateMenuForm(plate);
@@ -1758,11 +1758,11 @@ namespace Garverio.LaserSol
 			{
 				ListItem listItem = CreateListItemFromOrder(order);
 				ListItem listItemOwner = GetListItemOwner(order);
-				Order order2 = null;
+				Order ownerOrder = null;
 				if (listItemOwner != null)
 				{
-					order2 = listItemOwner.Tag as Order;
-					if (order2.Plate.IsMainPlateMix())
+					ownerOrder = listItemOwner.Tag as Order;
+					if (ownerOrder.Plate.IsMainPlateMix())
 					{
 						if (order.Plate.IsMainPlateMix() || order.Plate.IsMenu || order.Plate.IsVariation)
 						{
@@ -1770,15 +1770,15 @@ namespace Garverio.LaserSol
 						}
 						// A component of an unsent mix gets IdMainPMix 1 as a marker. Once the mix
 						// is sent, it takes the mix's IdMovTav.
-						int num = 1;
-						if (order2.IdMovTav > 0)
+						int idMainPMix = 1;
+						if (ownerOrder.IdMovTav > 0)
 						{
-							num = order2.IdMovTav;
+							idMainPMix = ownerOrder.IdMovTav;
 						}
-						order.IdMainPMix = num;
+						order.IdMainPMix = idMainPMix;
 						listItem.Tag = order;
 					}
-					if (order2.Plate.IsMenu && (order.Plate.IsMainPlateMix() || order.Plate.IsMenu || order.Plate.IsVariation))
+					if (ownerOrder.Plate.IsMenu && (order.Plate.IsMainPlateMix() || order.Plate.IsMenu || order.Plate.IsVariation))
 					{
 						return;
 					}
@@ -1803,26 +1803,25 @@ namespace Garverio.LaserSol
 						}
 					}
 					listItemOwner.Expand(ExpandCollapseMode.OneLevel);
-					Order order3 = listItemOwner.Tag as Order;
 					// Removes any previous variation for the same plate before adding the new one.
 					// This relies on LinkedOrders and ChildGroup having matching indices.
 					if (replaceVariation)
 					{
-						for (int num2 = order3.LinkedOrders.Count - 1; num2 >= 0; num2--)
+						for (int i = ownerOrder.LinkedOrders.Count - 1; i >= 0; i--)
 						{
-							if (order3.LinkedOrders[num2].Plate.IsVariation && order3.LinkedOrders[num2].Plate.PlateId == order.Plate.PlateId)
+							if (ownerOrder.LinkedOrders[i].Plate.IsVariation && ownerOrder.LinkedOrders[i].Plate.PlateId == order.Plate.PlateId)
 							{
-								order3.LinkedOrders.RemoveAt(num2);
-								listItemOwner.ChildGroup.RemoveAt(num2);
+								ownerOrder.LinkedOrders.RemoveAt(i);
+								listItemOwner.ChildGroup.RemoveAt(i);
 								break;
 							}
 						}
-						order3.LinkedOrders.Add(order);
+						ownerOrder.LinkedOrders.Add(order);
 					}
 					listItemOwner.ChildGroup.Add(listItem);
 					if (_showNoPrintColumn)
 					{
-						SetPrintImage(listItemOwner, !order2.NoPrint);
+						SetPrintImage(listItemOwner, !ownerOrder.NoPrint);
 					}
 				}
 				else if (!order.Plate.IsVariation)
@@ -1831,7 +1830,7 @@ namespace Garverio.LaserSol
 				}
 				// Menu and mix components become the selected row themselves. A variation selects
 				// its owner, so later variations attach to the same dish.
-				if (listItemOwner == null || order2.Plate.IsMenu || order2.Plate.IsMainPlateMix())
+				if (listItemOwner == null || ownerOrder.Plate.IsMenu || ownerOrder.Plate.IsMainPlateMix())
 				{
 					if (mark)
 					{
@@ -1992,14 +1991,14 @@ namespace Garverio.LaserSol
 				{
 					if (_selectedOrderItem != null)
 					{
-						Order order2 = _selectedOrderItem.Tag as Order;
+						Order selectedOrder = _selectedOrderItem.Tag as Order;
 						// When a variation or the order itself is selected, the variation attaches
 						// to the dish that contains that row.
-						if (order2 == order || order2.Plate.IsVariation)
+						if (selectedOrder == order || selectedOrder.Plate.IsVariation)
 						{
 							return FindRootItem(_selectedOrderItem);
 						}
-						if (!order2.Plate.IsVariation)
+						if (!selectedOrder.Plate.IsVariation)
 						{
 							return _selectedOrderItem;
 						}
@@ -2015,11 +2014,11 @@ namespace Garverio.LaserSol
 
 		private int GetMainPMenuIndex(int refIndex)
 		{
-			for (int num = refIndex; num >= 0; num--)
+			for (int i = refIndex; i >= 0; i--)
 			{
-				if ((lstOrders.Group[num].Tag as Order).Plate.IsMenu)
+				if ((lstOrders.Group[i].Tag as Order).Plate.IsMenu)
 				{
-					return num;
+					return i;
 				}
 			}
 			return -1;
@@ -2053,26 +2052,26 @@ namespace Garverio.LaserSol
 		/// </summary>
 		private int GetMainPMixIndex(int refIndex)
 		{
-			int num = -1;
-			int num2 = 0;
-			for (int num3 = refIndex; num3 >= 0; num3--)
+			int mainPMixIndex = -1;
+			int componentCount = 0;
+			for (int i = refIndex; i >= 0; i--)
 			{
-				Order order = lstOrders.Group[num3].Tag as Order;
+				Order order = lstOrders.Group[i].Tag as Order;
 				if (order.Plate.IsMainPlateMix())
 				{
-					num = num3;
+					mainPMixIndex = i;
 					break;
 				}
 				if (!order.Plate.IsVariation)
 				{
-					num2++;
+					componentCount++;
 				}
 			}
-			if (num >= 0 && (lstOrders.Group[num].Tag as Order).Plate.PlateMixComps == num2)
+			if (mainPMixIndex >= 0 && (lstOrders.Group[mainPMixIndex].Tag as Order).Plate.PlateMixComps == componentCount)
 			{
 				return -1;
 			}
-			return num;
+			return mainPMixIndex;
 		}
 
 		private bool CheckPMixPlates(OrdersList orders)
@@ -2089,11 +2088,11 @@ namespace Garverio.LaserSol
 
 		private int GetMainPlateIndex(int refIndex)
 		{
-			for (int num = refIndex; num >= 0; num--)
+			for (int i = refIndex; i >= 0; i--)
 			{
-				if (!(lstOrders.Group[num].Tag as Order).Plate.IsVariation)
+				if (!(lstOrders.Group[i].Tag as Order).Plate.IsVariation)
 				{
-					return num;
+					return i;
 				}
 			}
 			return -1;
@@ -2269,9 +2268,9 @@ namespace Garverio.LaserSol
 			AppCore.ShowTablesMapFormAfterFreeTable(this);
 			if (!AppData.OLECloseTable(AppCore.Table, new OrdersList(), false))
 			{
-				string str = $"Errore durante la chiusura del tavolo {AppCore.Table.Id}({AppCore.Table.Description}) in ShowAfterMoveOrder(): OLECloseTable() = false";
-				AppCore.ShowMessageBox(str, CustomMessageBoxType.Warning, CustomMessageBoxButtons.Ok);
-				AppStatic.LogManager.Add(str);
+				string message = $"Errore durante la chiusura del tavolo {AppCore.Table.Id}({AppCore.Table.Description}) in ShowAfterMoveOrder(): OLECloseTable() = false";
+				AppCore.ShowMessageBox(message, CustomMessageBoxType.Warning, CustomMessageBoxButtons.Ok);
+				AppStatic.LogManager.Add(message);
 			}
 			lstOrders.Group.Clear();
 		}
@@ -2343,11 +2342,11 @@ namespace Garverio.LaserSol
 			OrdersList ordersList = AppStatic.GetOrders(lstOrders);
 			if (onlyNewOrders)
 			{
-				for (int num = ordersList.Count - 1; num >= 0; num--)
+				for (int i = ordersList.Count - 1; i >= 0; i--)
 				{
-					if (ordersList[num].IdMovTav > 0)
+					if (ordersList[i].IdMovTav > 0)
 					{
-						ordersList.RemoveAt(num);
+						ordersList.RemoveAt(i);
 					}
 				}
 			}
