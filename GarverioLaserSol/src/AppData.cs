@@ -21,8 +21,8 @@ namespace Garverio.LaserSol
         #region "Private variables"
         int _lastRecordSetId;
         bool _useMapZones = false;
-        int _cImmedTable1 = 0;
-        int _cImmedTable2 = 0;
+        int _immediateBillTable1 = 0;
+        int _immediateBillTable2 = 0;
         StringBuilder _currentCrcListsString;
 
         IHermesDevice _device;
@@ -95,8 +95,8 @@ namespace Garverio.LaserSol
             _devicePrintHaObj.ConnectToServer();
             _haParameters = LoadHAParameters();
             _useMapZones = _haParameters.GetAsBool("2Ext_Palm_UseMapZones");
-            _cImmedTable1 = _haParameters.GetAsInteger("R_TavContoImmed");
-            _cImmedTable2 = _haParameters.GetAsInteger("R_TavContoImmed2");
+            _immediateBillTable1 = _haParameters.GetAsInteger("R_TavContoImmed");
+            _immediateBillTable2 = _haParameters.GetAsInteger("R_TavContoImmed2");
             _soldOutPlates = new PlatesList();
             _mapZones = new MapZoneList();
             _tableZones = new Dictionary<int, int>();
@@ -716,7 +716,7 @@ namespace Garverio.LaserSol
                     "FROM TAVOLI t " +
                     "LEFT JOIN TAVOLI mt ON mt.CODICE = t.TAVPRINC " +
                     "WHERE (t.CODICE > 0) AND (t.TAVTEMP <> 'S') AND (t.NOEXPTERMINALI <> 'S') AND t.CODICE <> " +
-                    _cImmedTable1 + " AND t.CODICE <> " + _cImmedTable2 +
+                    _immediateBillTable1 + " AND t.CODICE <> " + _immediateBillTable2 +
                     " ORDER BY t.CODICE ";
                 GenericOLEQuery oleQry = new GenericOLEQuery(_deviceHaObj, sql);
                 try
@@ -803,7 +803,7 @@ namespace Garverio.LaserSol
                     "t.CODICE, t.POSIZIONE, t.ORAOCCUPAZ, t.TAVPRINC " +
                     "FROM TAVOLI t " +
                     "WHERE (t.CODICE > 0) AND (t.TAVTEMP <> 'S') AND (t.NOEXPTERMINALI <> 'S') AND t.CODICE <> " +
-                    _cImmedTable1 + " AND t.CODICE <> " + _cImmedTable2 +
+                    _immediateBillTable1 + " AND t.CODICE <> " + _immediateBillTable2 +
                     " ORDER BY t.CODICE ";
                 GenericOLEQuery oleQry = new GenericOLEQuery(_deviceHaObj, sql);
                 try
@@ -1543,7 +1543,7 @@ namespace Garverio.LaserSol
         {
             try
             {
-                decimal result = new decimal(0);
+                decimal result = 0m;
                 Order subOrder = null;
                 switch (order.Plate.PlateMixMode)
                 {
@@ -2091,10 +2091,10 @@ namespace Garverio.LaserSol
         internal decimal GetBillTotal(Table table, OrdersList orders, PriceList currentPriceList)
         {
             OrdersList exOrders = AppStatic.ExplodeOrders(orders);
-            decimal totalPrice = new decimal(0);
+            decimal totalPrice = 0m;
             for (int i = 0; i < exOrders.Count; i++)
             {
-                decimal currTotal = new decimal(0);
+                decimal currTotal = 0m;
                 // Menu repetitions and pool lines add nothing to the total on their own.
                 if (exOrders[i].IdPoolMenu == 0 && exOrders[i].IdMovMenu == 0)
                 {

@@ -593,18 +593,18 @@ namespace Garverio.LaserSol
                 }
                 else // ci sono facoltativi ?
                 {
-                    var _order = new Order(order.Plate, order.Description, order.Amount, order.Modifier, order.IdMovTav, order.Sequence, idMovMenu: 0, idPoolMenu: 0, order.ImgData, idMainPMix: 0, idMainMovTav: 0, order.Price, order.BillRef, order.NoPrint);
-                    _order.NoPrint = order.NoPrint;
-                    _order.DescriptionDB = order.DescriptionDB;
+                    var plateOrder = new Order(order.Plate, order.Description, order.Amount, order.Modifier, order.IdMovTav, order.Sequence, idMovMenu: 0, idPoolMenu: 0, order.ImgData, idMainPMix: 0, idMainMovTav: 0, order.Price, order.BillRef, order.NoPrint);
+                    plateOrder.NoPrint = order.NoPrint;
+                    plateOrder.DescriptionDB = order.DescriptionDB;
                     for (int j = 0; j < lstOrders.Group[i].ChildGroup.Count; j++) // aggiungo i facoltativi al piatto
                     {
-                        var _order2 = lstOrders.Group[i].ChildGroup[j].Tag as Order;
-                        var _order2_copy = new Order(_order2.Plate, _order2.Description, _order2.Amount, _order2.Modifier, _order2.IdMovTav, _order2.Sequence, idMovMenu: 0, idPoolMenu: 0, _order2.ImgData, idMainPMix: 0, order.IdMovTav, _order2.Price, order.BillRef, _order2.NoPrint);
-                        _order2_copy.NoPrint = _order2.NoPrint;
-                        _order2_copy.DescriptionDB = _order2.DescriptionDB;
-                        _order.AddLinkedOrder(_order2_copy);
+                        var childOrder = lstOrders.Group[i].ChildGroup[j].Tag as Order;
+                        var childOrderCopy = new Order(childOrder.Plate, childOrder.Description, childOrder.Amount, childOrder.Modifier, childOrder.IdMovTav, childOrder.Sequence, idMovMenu: 0, idPoolMenu: 0, childOrder.ImgData, idMainPMix: 0, order.IdMovTav, childOrder.Price, order.BillRef, childOrder.NoPrint);
+                        childOrderCopy.NoPrint = childOrder.NoPrint;
+                        childOrderCopy.DescriptionDB = childOrder.DescriptionDB;
+                        plateOrder.AddLinkedOrder(childOrderCopy);
                     }
-                    orders.Add(_order);
+                    orders.Add(plateOrder);
                 }
             }
             return orders;

@@ -157,8 +157,8 @@ namespace Garverio.LaserSol
         {
             foreach (ListItem item in list.Group)
             {
-                var temp = item.TemplateName;
-                if (temp == AppDefinitions.TPL_MARKED || temp == AppDefinitions.TPL_MARKED_OLD)
+                var templateName = item.TemplateName;
+                if (templateName == AppDefinitions.TPL_MARKED || templateName == AppDefinitions.TPL_MARKED_OLD)
                 {
                     return item;
                 }

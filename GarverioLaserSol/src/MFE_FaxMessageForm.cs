@@ -219,10 +219,10 @@ namespace Garverio.LaserSol {
                     // most significant bit.
                     for (k = 7; k >= 0; k--)
                     {
-                        int Li = k + 8 * n;
+                        int row = k + 8 * n;
                         // Only pixels exactly equal to opaque black are set; any other colour is a
                         // 0 bit.
-                        bool bl = bmp.GetPixel(l, Li).ToArgb() == c2.ToArgb() ? true : false;
+                        bool bl = bmp.GetPixel(l, row).ToArgb() == c2.ToArgb();
                         ba[ii++] = bl;
                     }
                     byte b = BitArrayToByte(ba);

@@ -39,7 +39,7 @@ namespace Garverio.LaserSol
         {
             base.OnLoad();
 
-            this.Shown += MFE_MoveOrdersForm_Shown;
+            this.Shown += MFE_TableSelectForm_Shown;
             btnZone.Click += btnZone_Click;
             lstTables.CellGesture += lstTables_CellGesture;
             lstTables.CellRegionGesture += lstTables_CellRegionGesture;
@@ -83,7 +83,7 @@ namespace Garverio.LaserSol
 
         #region Form Load
 
-        void MFE_MoveOrdersForm_Shown(object sender, EventArgs e)
+        void MFE_TableSelectForm_Shown(object sender, EventArgs e)
         {
             this.SetTheme(AppCore.Theme);
             this.RegisterEventHandlers();

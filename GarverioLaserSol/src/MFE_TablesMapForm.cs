@@ -657,10 +657,10 @@ namespace Garverio.LaserSol
             foreach (ListItem item in this._currentList.Group)
             {
                 bool found = false;
-                var li = item.Tag as Metadata.Table;
+                var listTable = item.Tag as Metadata.Table;
                 foreach (var table in tables)
                 {
-                    if (li.Id == table.Id)
+                    if (listTable.Id == table.Id)
                     {
                         found = true;
                         break;

@@ -420,8 +420,8 @@ namespace Garverio.LaserSol.DesktopFrontEnd
                 try
                 {
                     s.Open();
-                    int i1 = s.GetFieldValue("AVANZSEQ", 0);
-                    int i2 = s.GetFieldValue("PROGRSEQ", 0);
+                    int tableCurrentStep = s.GetFieldValue("AVANZSEQ", 0);
+                    int tableGoalStep = s.GetFieldValue("PROGRSEQ", 0);
 
                     // The two sequence values read just above are not used; this step only logs
                     // that the table was opened.
