@@ -87,7 +87,7 @@ namespace Garverio.LaserSol
                 if (value)
                 {
                     if (item.Cells[0].Value == null)
-                        item.Cells[0].Value = Device.Resources.Images[21];
+                        item.Cells[0].Value = Device.Resources.Images[(int)AppImages.SettingsCheck];
                 }
                 else if (item.Cells[0].Value != null)
                 {

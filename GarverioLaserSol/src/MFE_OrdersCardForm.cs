@@ -45,7 +45,7 @@ namespace Garverio.LaserSol
             imgBox.Clear();
 
             if (show)
-                imgBox.DrawImage(Device.Resources.Images[69], 0, 0, 100, 100);
+                imgBox.DrawImage(Device.Resources.Images[(int)AppImages.Radio], 0, 0, 100, 100);
         }
 
         #endregion

@@ -362,7 +362,7 @@ namespace Garverio.LaserSol
 			{
 				if (listItem.Cells[index].Value == null)
 				{
-					listItem.Cells[index].Value = base.Device.Resources.Images[15];
+					listItem.Cells[index].Value = base.Device.Resources.Images[(int)AppImages.TablePrint];
 				}
 			}
 			else if (listItem.Cells[index].Value != null)
@@ -1182,11 +1182,11 @@ namespace Garverio.LaserSol
 			{
 				if (_cardInfo != null && _cardInfo.TransponderId != null && _cardInfo.TransponderId.Bytes.Length != 0 && _cardInfo.CardType != CardType.Unknown)
 				{
-					btnOpenCardReader.Icon = base.Device.Resources.Images[68];
+					btnOpenCardReader.Icon = base.Device.Resources.Images[(int)AppImages.CardPresent];
 				}
 				else
 				{
-					btnOpenCardReader.Icon = base.Device.Resources.Images[63];
+					btnOpenCardReader.Icon = base.Device.Resources.Images[(int)AppImages.CardNotPresent];
 				}
 				btnOpenCardReader.Width = 36;
 				btnTableBill.Width = 128;
@@ -2136,7 +2136,7 @@ namespace Garverio.LaserSol
 				if (_showNoPrintColumn)
 				{
 					listItem = new ListItem(base.Device.Resources.RecordDefinitions[AppDefinitions.RDF_VARIATIONS_NO_PRINT]);
-					listItem.Cells[2].Value = base.Device.Resources.Images[15];
+					listItem.Cells[2].Value = base.Device.Resources.Images[(int)AppImages.TablePrint];
 				}
 				else
 				{
@@ -2153,7 +2153,7 @@ namespace Garverio.LaserSol
 				listItem.Cells[2].Value = order.Sequence.ToString();
 				if (_showNoPrintColumn && !order.IsFromDB)
 				{
-					listItem.Cells[3].Value = base.Device.Resources.Images[15];
+					listItem.Cells[3].Value = base.Device.Resources.Images[(int)AppImages.TablePrint];
 				}
 			}
 			listItem.Tag = order;

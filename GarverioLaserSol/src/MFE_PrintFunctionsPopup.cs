@@ -148,7 +148,7 @@ namespace Garverio.LaserSol
             if(info != null)
             {
                 ecrHostDestId = info.Id;
-                e.Item.Cells[0].Value = Device.Resources.Images[21];
+                e.Item.Cells[0].Value = Device.Resources.Images[(int)AppImages.SettingsCheck];
             }
         }
 

@@ -39,7 +39,7 @@ namespace Garverio.LaserSol
             _companyNameLabel = this.CreateLabel(10, 100, 252, 30, AppStatic.CompanyInfo[CompanyInfo.BusinessName], HorizontalAlignment.Center);
             _titleLabel = this.CreateLabel(10, 140, 252, 30, "Caricamento risorse", HorizontalAlignment.Center, "Yellow");
             _pleaseWaitLabel = this.CreateLabel(10, 180, 252, 30, "Attendere prego", HorizontalAlignment.Center);
-            _percentageLabel = this.CreateLabel(10, 220, 252, 30, "0%", HorizontalAlignment.Center, "LightBlue");
+            _percentageLabel = this.CreateLabel(10, 220, 252, 30, "0%", HorizontalAlignment.Center, AppDefinitions.TPL_LIGHTBLUE);
             // The percentages that get a log line. Each value is removed once logged, so repeated
             // callbacks at the same percentage log only once.
             _logProgressValues = new List<int> { 1, 25, 50, 75, 100 };
