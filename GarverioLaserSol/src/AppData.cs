@@ -332,7 +332,7 @@ namespace Garverio.LaserSol
                 // The checksum covers everything appended to the CRC string by the loaders above,
                 // so a loader that runs later, such as LoadCoverChargesList below, does not affect
                 // it.
-                int devChecksum = (int)Math.Abs(CRC32.Compute(_currentCrcListsString.ToString()));
+                int devChecksum = Math.Abs(CRC32.Compute(_currentCrcListsString.ToString()));
                 ChecksumManager.Instance.SetAppDataChecksum(_device, devChecksum);
                 LoadCoverChargesList();
             }

@@ -390,7 +390,6 @@ namespace Garverio.LaserSol
 
         public static void SetAppLanguage(string lang)
         {
-            var culture = CultureInfo.CurrentCulture;
             Localization.ChangeLanguage(CultureInfo.GetCultureInfo(lang));
         }
 

@@ -16,7 +16,7 @@ namespace Garverio.LaserSol
             _device = device;
             // Tag is read once here, so an AppCore attached to the device later is not picked up.
             // A Tag that is not an AppCore leaves _appCore null.
-            _appCore = ((ORDERMAN.OmanDRV.Devices.IDevice)_device).Tag as AppCore;
+            _appCore = _device.Tag as AppCore;
         }
 
         public bool BeltPrinterConnected => _beltPrinter != null;

@@ -232,7 +232,6 @@ namespace Garverio.LaserSol
 
         private void IncreaseOrderToPay(ListItem listItem)
         {
-            object _tag = listItem.Tag;
             int _remainderAmount = int.Parse(listItem.Cells[(int)ORDERSSPLIT.COLUMN_REMAINING].Value.ToString());
             int _splitAmount = int.Parse(listItem.Cells[(int)ORDERSSPLIT.COLUMN_TOPAY].Value.ToString());
 

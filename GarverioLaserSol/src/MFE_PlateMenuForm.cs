@@ -138,7 +138,6 @@ namespace Garverio.LaserSol
 
                         for (int i = 0; i < _listItem.ChildGroup.Count; i++)
                         {
-                            ListItem _item = _listItem.ChildGroup[i];
                             Order _order = _listItem.ChildGroup[i].Tag as Order;
                             if (_order != null)
                             {

@@ -321,7 +321,7 @@ namespace Garverio.LaserSol
                 {
                     // A clone does not carry the handlers attached to lstTables, so they are wired
                     // again; without this, taps on tables in a second zone would mark nothing.
-                    list = lstTables.Clone() as List;
+                    list = lstTables.Clone();
                     list.CellGesture += lstTables_CellGesture;
                     list.CellRegionGesture += lstTables_CellRegionGesture;
                 }

@@ -88,7 +88,7 @@ namespace Garverio.LaserSol.DesktopFrontEnd
                 // Next(n) returns 0..n-1, so any table in the list can be picked and the same
                 // table can come up again in later cycles.
                 int rndTable = _randomGenerator.Next(_testTables.Count);
-                Table testTable = (Table)_testTables[rndTable];
+                Table testTable = _testTables[rndTable];
 
                 // The result is ignored, so if the table cannot be opened the close is still
                 // attempted, and CheckTable or IsTableLocked then reject it.
@@ -148,7 +148,7 @@ namespace Garverio.LaserSol.DesktopFrontEnd
             for (int i = 0; i < ordersCount; i++)
             {
                 int rndPlateId = _randomGenerator.Next(_testPlates.Count);
-                Plate plate = (Plate)_testPlates[rndPlateId];
+                Plate plate = _testPlates[rndPlateId];
                 // Every order is for a quantity of 1 of a single plate picked at random, so the
                 // same plate can appear in several orders.
                 Order order = AppStatic.CreateOrderFromPlate(plate, 1, "", 0, "");
