@@ -1270,7 +1270,7 @@ namespace Garverio.LaserSol
 
         internal static bool GetSkipFirmwareCheck(bool defaultValue)
         {
-            var name = string.Format("{0}", "SkipFirmwareCheck");
+            var name = "SkipFirmwareCheck";
             return AppStatic.SettingsFile.GetValue(name, defaultValue);
         }
         #endregion
