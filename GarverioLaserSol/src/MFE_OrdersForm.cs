@@ -246,7 +246,7 @@ namespace Garverio.LaserSol
 		/// </summary>
 		private void SetMiniNumpadVisible()
 		{
-			bool showMiniNumpad = AppStatic.GetShowMiniNumpad(base.Device, true);
+			bool showMiniNumpad = AppStatic.GetShowMiniNumpad(Device, true);
 			foreach (Button button in _btnsNumPad)
 			{
 				button.SetVisible(showMiniNumpad);
@@ -362,7 +362,7 @@ namespace Garverio.LaserSol
 			{
 				if (listItem.Cells[index].Value == null)
 				{
-					listItem.Cells[index].Value = base.Device.Resources.Images[(int)AppImages.TablePrint];
+					listItem.Cells[index].Value = Device.Resources.Images[(int)AppImages.TablePrint];
 				}
 			}
 			else if (listItem.Cells[index].Value != null)
@@ -1161,14 +1161,14 @@ namespace Garverio.LaserSol
 			if (_favPanel != null)
 			{
 				_favPanel.Visible = !_favPanel.Visible;
-				AppStatic.SetFavouritesShow(base.Device, this, _favPanel.Visible);
+				AppStatic.SetFavouritesShow(Device, this, _favPanel.Visible);
 			}
 		}
 
 		private void btnView_Click(object sender, EventArgs e)
 		{
 			lstPlates.Group.SwitchItemsPerRow(_minColumns, _maxColumns);
-			AppStatic.SetItemsPerRow(base.Device, this, lstPlates);
+			AppStatic.SetItemsPerRow(Device, this, lstPlates);
 		}
 
 		/// <summary>
@@ -1182,11 +1182,11 @@ namespace Garverio.LaserSol
 			{
 				if (_cardInfo != null && _cardInfo.TransponderId != null && _cardInfo.TransponderId.Bytes.Length != 0 && _cardInfo.CardType != CardType.Unknown)
 				{
-					btnOpenCardReader.Icon = base.Device.Resources.Images[(int)AppImages.CardPresent];
+					btnOpenCardReader.Icon = Device.Resources.Images[(int)AppImages.CardPresent];
 				}
 				else
 				{
-					btnOpenCardReader.Icon = base.Device.Resources.Images[(int)AppImages.CardNotPresent];
+					btnOpenCardReader.Icon = Device.Resources.Images[(int)AppImages.CardNotPresent];
 				}
 				btnOpenCardReader.Width = 36;
 				btnTableBill.Width = 128;
@@ -1207,7 +1207,7 @@ namespace Garverio.LaserSol
 		{
 			try
 			{
-				_showSentSequences = AppStatic.GetLoadSentSequences(base.Device, defaultValue: false);
+				_showSentSequences = AppStatic.GetLoadSentSequences(Device, defaultValue: false);
 				_insertSequence = AppData.CurrentHATableInfo.ProgrSequence;
 				_selectedOrderItem = null;
 				_currentSequence = AppData.CurrentHATableInfo.Sequence;
@@ -1218,8 +1218,8 @@ namespace Garverio.LaserSol
 				string text = ((AppCore.Table.CurrentBillRef != string.Empty) ? AppCore.Table.CurrentBillRef : AppDefinitions.DEF_MAIN_BILL_REF);
 				btnTableBill.Text = $"TAV {AppCore.Table.Description} - {text}";
 				btnPriceList.Text = AppCore.GetPriceListDescription();
-				lstPlates.Group.ItemsPerRow = AppStatic.GetItemsPerRow(base.Device, this, lstPlates, 2);
-				bool favouritesShow = AppStatic.GetFavouritesShow(base.Device, this);
+				lstPlates.Group.ItemsPerRow = AppStatic.GetItemsPerRow(Device, this, lstPlates, 2);
+				bool favouritesShow = AppStatic.GetFavouritesShow(Device, this);
 				if (AppCore.AppData.FavouritesList.Count > 0)
 				{
 					if (_favPanel != null)
@@ -1229,7 +1229,7 @@ namespace Garverio.LaserSol
 				}
 				else if (favouritesShow)
 				{
-					AppStatic.SetFavouritesShow(base.Device, this, show: false);
+					AppStatic.SetFavouritesShow(Device, this, show: false);
 				}
 				if (AppData.HaParameters.GetAsBool("R_GestioneCoperto"))
 				{
@@ -1266,14 +1266,14 @@ namespace Garverio.LaserSol
 			if (orders != null)
 			{
 				lstOrders.Group.Clear();
-				_showNoPrintColumn = AppStatic.GetShowNoPrintColumn(base.Device, defaultValue: false);
+				_showNoPrintColumn = AppStatic.GetShowNoPrintColumn(Device, defaultValue: false);
 				if (_showNoPrintColumn)
 				{
-					lstOrders.Group.Definition = base.Device.Resources.RecordDefinitions[AppDefinitions.RDF_ORDERS_NO_PRINT];
+					lstOrders.Group.Definition = Device.Resources.RecordDefinitions[AppDefinitions.RDF_ORDERS_NO_PRINT];
 				}
 				else
 				{
-					lstOrders.Group.Definition = base.Device.Resources.RecordDefinitions[AppDefinitions.RDF_ORDERS];
+					lstOrders.Group.Definition = Device.Resources.RecordDefinitions[AppDefinitions.RDF_ORDERS];
 				}
 				_fakeAdded = false;
 				btnShowSentOrders.Visible = false;
@@ -1407,7 +1407,7 @@ namespace Garverio.LaserSol
 				AppStatic.LogManager.Add(text);
 				RegisterEventHandlers();
 				AppCore.HideLoadingForm();
-				base.Device.Transmit();
+				Device.Transmit();
 			}
 		}
 
@@ -1460,7 +1460,7 @@ namespace Garverio.LaserSol
 			if (dialogResult == CustomMessageBoxDialogResult.Ok)
 			{
 				AppCore.ShowLoadingForm(LoadingBoxType.Send, "Invio comande", "Invio comande in corso...");
-				base.Device.Transmit();
+				Device.Transmit();
 				bool sent = SendCurrentSequence();
 				AppCore.HideLoadingForm();
 				if (sent)
@@ -1699,7 +1699,7 @@ namespace Garverio.LaserSol
 			button.Height = favourite.Rectangle.Height;
 			if (favourite.ImageId > 0)
 			{
-				button.Icon = AppStatic.GetImage(base.Device, favourite.ImageId);
+				button.Icon = AppStatic.GetImage(Device, favourite.ImageId);
 				button.Text = string.Empty;
 			}
 			else
@@ -1790,11 +1790,11 @@ namespace Garverio.LaserSol
 						{
 							if (_showNoPrintColumn)
 							{
-								listItemOwner.ChildGroup.Definition = base.Device.Resources.RecordDefinitions[AppDefinitions.RDF_VARIATIONS_NO_PRINT];
+								listItemOwner.ChildGroup.Definition = Device.Resources.RecordDefinitions[AppDefinitions.RDF_VARIATIONS_NO_PRINT];
 							}
 							else
 							{
-								listItemOwner.ChildGroup.Definition = base.Device.Resources.RecordDefinitions[AppDefinitions.RDF_VARIATIONS];
+								listItemOwner.ChildGroup.Definition = Device.Resources.RecordDefinitions[AppDefinitions.RDF_VARIATIONS];
 							}
 						}
 						else
@@ -2135,12 +2135,12 @@ namespace Garverio.LaserSol
 			{
 				if (_showNoPrintColumn)
 				{
-					listItem = new ListItem(base.Device.Resources.RecordDefinitions[AppDefinitions.RDF_VARIATIONS_NO_PRINT]);
-					listItem.Cells[2].Value = base.Device.Resources.Images[(int)AppImages.TablePrint];
+					listItem = new ListItem(Device.Resources.RecordDefinitions[AppDefinitions.RDF_VARIATIONS_NO_PRINT]);
+					listItem.Cells[2].Value = Device.Resources.Images[(int)AppImages.TablePrint];
 				}
 				else
 				{
-					listItem = new ListItem(base.Device.Resources.RecordDefinitions[AppDefinitions.RDF_VARIATIONS]);
+					listItem = new ListItem(Device.Resources.RecordDefinitions[AppDefinitions.RDF_VARIATIONS]);
 				}
 				listItem.Cells[0].Value = order.Modifier;
 				listItem.Cells[1].Value = StringManager.Instance.GetStringID(order.Description);
@@ -2153,7 +2153,7 @@ namespace Garverio.LaserSol
 				listItem.Cells[2].Value = order.Sequence.ToString();
 				if (_showNoPrintColumn && !order.IsFromDB)
 				{
-					listItem.Cells[3].Value = base.Device.Resources.Images[(int)AppImages.TablePrint];
+					listItem.Cells[3].Value = Device.Resources.Images[(int)AppImages.TablePrint];
 				}
 			}
 			listItem.Tag = order;
@@ -2280,7 +2280,7 @@ namespace Garverio.LaserSol
 			if (dialogResult == CustomMessageBoxDialogResult.Ok)
 			{
 				AppCore.ShowLoadingForm(LoadingBoxType.Send, "Avanzamento sequenza", "Avanzamento sequenza in corso...");
-				base.Device.Transmit();
+				Device.Transmit();
 				IncreaseCurrentSequence();
 				AppCore.HideLoadingForm();
 			}
@@ -2291,7 +2291,7 @@ namespace Garverio.LaserSol
 			if (dialogResult == CustomMessageBoxDialogResult.Ok)
 			{
 				AppCore.ShowLoadingForm(LoadingBoxType.Send, "Invio comande", "Invio comande in corso...");
-				base.Device.Transmit();
+				Device.Transmit();
 				SendCurrentSequence();
 				AppCore.HideLoadingForm();
 			}
@@ -2321,7 +2321,7 @@ namespace Garverio.LaserSol
 			if (dialogResult == CustomMessageBoxDialogResult.Ok)
 			{
 				AppCore.ShowLoadingForm(LoadingBoxType.Send, "Invio comande", "Invio comande in corso...");
-				base.Device.Transmit();
+				Device.Transmit();
 				bool sent = SendCurrentSequence();
 				AppCore.HideLoadingForm();
 				if (sent)

@@ -131,7 +131,7 @@ namespace Garverio.LaserSol
                 this.lstSearchResults.Group.Clear();
                 this.lstSearchResults.Group.Definition = this.Device.Resources.RecordDefinitions[AppDefinitions.RDF_GENERIC];
                 string strToSearch = this.txtTextToSearch.Text.ToUpper().Replace("'", "''");
-                Garverio.OLE.HotelAutomationWrap.GenericOLEQuery btrQuery = new Garverio.OLE.HotelAutomationWrap.GenericOLEQuery(AppData.HAObj, "SELECT " +
+                Garverio.OLE.HotelAutomationWrap.GenericOLEQuery searchQuery = new Garverio.OLE.HotelAutomationWrap.GenericOLEQuery(AppData.HAObj, "SELECT " +
                     "p.CODICE, p.DESCRIZIONE, p.DESCBREVE, p.DESCVG, p.DESC_ESTESA, p.VARIAZIONE, " +
                     "c.SEQDEF, p.MENU, p.MODPIATTIMIX, p.NUMPIATTIMIX, p.UNMIS, p.CHIEDIPREZZO, " +
                     "p.CATEGORIA, p.GIACENZASTANDARD, p.GIACENZAATTUALE, p.ESCDAPULS " +
@@ -141,30 +141,30 @@ namespace Garverio.LaserSol
                     "ORDER BY UPPER(p.DESCBREVE) ");
                 try
                 {
-                    btrQuery.Open();
-                    while (!btrQuery.Eof())
+                    searchQuery.Open();
+                    while (!searchQuery.Eof())
                     {
                         Plate plate = new Plate(0, 0,
-                            btrQuery.GetFieldValue("CODICE", 0),
-                            btrQuery.GetFieldValue("CATEGORIA", 0),
-                            btrQuery.GetFieldValue<string>("DESCRIZIONE", ""),
-                            btrQuery.GetFieldValue<string>("DESCBREVE", ""),
-                            btrQuery.GetFieldValue<string>("VARIAZIONE", "") == "S",
-                            btrQuery.GetFieldValue("SEQDEF", 0),
-                            btrQuery.GetFieldValue<string>("MENU", "") == "S",
-                            (PlateMixMode)btrQuery.GetFieldValue("MODPIATTIMIX", 0),
-                            btrQuery.GetFieldValue("NUMPIATTIMIX", 0),
-                            btrQuery.GetFieldValue<string>("UNMIS", ""),
-                            btrQuery.GetFieldValue<string>("CHIEDIPREZZO", "") == "S",
-                            btrQuery.GetFieldValue("GIACENZASTANDARD", 0),
-                            btrQuery.GetFieldValue("GIACENZAATTUALE", 0));
+                            searchQuery.GetFieldValue("CODICE", 0),
+                            searchQuery.GetFieldValue("CATEGORIA", 0),
+                            searchQuery.GetFieldValue<string>("DESCRIZIONE", ""),
+                            searchQuery.GetFieldValue<string>("DESCBREVE", ""),
+                            searchQuery.GetFieldValue<string>("VARIAZIONE", "") == "S",
+                            searchQuery.GetFieldValue("SEQDEF", 0),
+                            searchQuery.GetFieldValue<string>("MENU", "") == "S",
+                            (PlateMixMode)searchQuery.GetFieldValue("MODPIATTIMIX", 0),
+                            searchQuery.GetFieldValue("NUMPIATTIMIX", 0),
+                            searchQuery.GetFieldValue<string>("UNMIS", ""),
+                            searchQuery.GetFieldValue<string>("CHIEDIPREZZO", "") == "S",
+                            searchQuery.GetFieldValue("GIACENZASTANDARD", 0),
+                            searchQuery.GetFieldValue("GIACENZAATTUALE", 0));
 
                         ListItem li = new ListItem(this.lstSearchResults.Group.Definition);
                         li.Cells[0].Value = plate.ShortDescription;
                         li.Tag = plate;
                         this.lstSearchResults.Group.Add(li);
 
-                        btrQuery.Next();
+                        searchQuery.Next();
                     }
 
                     if (this.lstSearchResults.Group.Count == 0)
@@ -174,7 +174,7 @@ namespace Garverio.LaserSol
                 }
                 finally
                 {
-                    Garverio.OLE.HotelAutomationWrap.OLEUtils.FinalizeOLEObject(btrQuery);
+                    Garverio.OLE.HotelAutomationWrap.OLEUtils.FinalizeOLEObject(searchQuery);
                 }
             }
             else

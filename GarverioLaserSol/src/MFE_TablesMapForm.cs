@@ -153,12 +153,12 @@ namespace Garverio.LaserSol
                         destFound = true;
                         // After the move the source row shows the empty-table image, and the
                         // destination shows the occupied image and is marked.
-                        item.Cells[0].Value = base.Device.Resources.Images[AppStatic.GetTableImage(true)];
+                        item.Cells[0].Value = Device.Resources.Images[AppStatic.GetTableImage(true)];
                     }
                     if (t.Id == dest.Id)
                     {
                         sourceFound = true;
-                        item.Cells[0].Value = base.Device.Resources.Images[AppStatic.GetTableImage(false)];
+                        item.Cells[0].Value = Device.Resources.Images[AppStatic.GetTableImage(false)];
                         item.Mark();
                     }
 
@@ -239,7 +239,7 @@ namespace Garverio.LaserSol
             this.Show();
             // This acts on the selected row, which the gesture handler marked before the
             // confirmation dialog was shown.
-            this._currentList.GetSelectedItem().Cells[0].Value = base.Device.Resources.Images[AppStatic.GetTableImage(true)];
+            this._currentList.GetSelectedItem().Cells[0].Value = Device.Resources.Images[AppStatic.GetTableImage(true)];
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace Garverio.LaserSol
             var t = li.Tag as Metadata.Table;
             // Emptiness is read again from AppData, because after printing the table may be either
             // empty or still occupied.
-            li.Cells[0].Value = base.Device.Resources.Images[AppStatic.GetTableImage(AppData.IsTableEmpty(t.Id))];
+            li.Cells[0].Value = Device.Resources.Images[AppStatic.GetTableImage(AppData.IsTableEmpty(t.Id))];
         }
 
         internal void ShowPriceList()
