@@ -22,7 +22,7 @@ namespace Garverio.LaserSol
 
 		private bool _showSentSequences;
 
-		private bool _fakeAdded;
+		private bool _sentOrdersButtonShown;
 
 		private bool _showNoPrintColumn;
 
@@ -1253,9 +1253,10 @@ namespace Garverio.LaserSol
 		}
 
 		/// <summary>
-		/// Resets the list layout and the _fakeAdded flag before reloading, so LoadOrderListItems
-		/// can show the sent-orders button again when needed. When orders is null, the stored
-		/// orders for the table are used. If those are also null, the list is left unchanged.
+		/// Resets the list layout and the _sentOrdersButtonShown flag before reloading, so
+		/// LoadOrderListItems can show the sent-orders button again when needed. When orders is
+		/// null, the stored orders for the table are used. If those are also null, the list is left
+		/// unchanged.
 		/// </summary>
 		private void LoadOrders(OrdersList orders, bool showSentSequences)
 		{
@@ -1275,7 +1276,7 @@ namespace Garverio.LaserSol
 				{
 					lstOrders.Group.Definition = Device.Resources.RecordDefinitions[AppDefinitions.RDF_ORDERS];
 				}
-				_fakeAdded = false;
+				_sentOrdersButtonShown = false;
 				btnShowSentOrders.Visible = false;
 				lstOrders.Top = 36;
 				lstOrders.Height = 180;
@@ -1875,12 +1876,12 @@ namespace Garverio.LaserSol
 				Order order = orders[i];
 				if (!showSentSequences && order.Sequence < _currentSequence)
 				{
-					if (!_fakeAdded)
+					if (!_sentOrdersButtonShown)
 					{
 						btnShowSentOrders.Visible = true;
 						lstOrders.Top = 56;
 						lstOrders.Height = 160;
-						_fakeAdded = true;
+						_sentOrdersButtonShown = true;
 					}
 				}
 				else if (order.BillRef.Equals(AppCore.Table.CurrentBillRef))
