@@ -725,7 +725,7 @@ namespace Garverio.LaserSol
 		/// </summary>
 		private void DecreaseOrderSequence()
 		{
-			if (_selectedOrderItem == null || _selectedOrderItem == null)
+			if (_selectedOrderItem == null)
 			{
 				return;
 			}
